@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class visible : MonoBehaviour {
+	
+	void OnBecameVisible() {
+    	renderer.enabled = true ;
+	}
+
+	void OnBecameInvisible() {
+    	renderer.enabled = false ;
+	}
+}
