@@ -1,0 +1,44 @@
+// The objects each scene of Piperoll holds, as the Unity scenes would: scripts with the inspector
+// fields they read. Skins are blank styles named "<skin>[i]", textures blank placeholders.
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void Register()
+	{
+		Host.Register("mainmenu", MainMenu);
+		Host.Register("challengemenu", ChallengeMenu);
+	}
+
+	public static GUISkin Skin(string name, int count)
+	{
+		GUISkin skin = new GUISkin { name = name, customStyles = new GUIStyle[count] };
+		for (int i = 0; i < count; i++) skin.customStyles[i] = new GUIStyle { name = name + "[" + i + "]", normal = new GUIStyleState { background = Blank(name + i) } };
+		return skin;
+	}
+
+	public static Texture2D Blank(string name)
+	{
+		return new Texture2D(1, 1) { name = name };
+	}
+
+	static void MainMenu()
+	{
+		new GameObject("Main Camera").AddComponent<Camera>();
+		mainmenuscript m = new GameObject("Menu").AddComponent<mainmenuscript>();
+		m.btnSkins = Skin("btnSkins", 50);
+		m.challengeSkins = Skin("challengeSkins", 20);
+		m.bg = Blank("bg");
+		m.credits = Blank("credits");
+		m.restart = Blank("restart");
+		m.logo = Blank("logo");
+	}
+
+	static void ChallengeMenu()
+	{
+		new GameObject("Main Camera").AddComponent<Camera>();
+		challengemenuscript c = new GameObject("Menu").AddComponent<challengemenuscript>();
+		c.btnSkins = Skin("btnSkins", 50);
+		c.loading = Blank("loading");
+	}
+}

@@ -1,0 +1,1 @@
+public enum PipeType { Up = 1, EndPipe = 6 }
