@@ -12,6 +12,7 @@ namespace UnityEngine
 	{
 		static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		internal static List<GameObject> Objects = new List<GameObject>();
+		internal static List<Object> doomed = new List<Object>();
 		static List<MonoBehaviour> awaiting;
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 		internal static string pending;
@@ -19,6 +20,8 @@ namespace UnityEngine
 		public static int Frame;
 
 		public static void Register(string name, Action setup) { scenes[name] = setup; }
+		// An object outside the scene, as a prefab asset is: only its clones live.
+		public static GameObject Prefab(string name) { return new GameObject(name, false); }
 		public static bool Has(string name) { return scenes.ContainsKey(name); }
 
 		internal static void Add(GameObject go) { Objects.Add(go); }
@@ -41,7 +44,7 @@ namespace UnityEngine
 		{
 			Console.WriteLine("LoadLevel " + name);
 			pending = null;
-			foreach (GameObject go in Objects) if (!go.keep) Object.Destroy(go);
+			foreach (GameObject go in Objects) if (!go.keep) go.Kill();
 			Objects.RemoveAll(go => go.destroyed);
 			awaiting = new List<MonoBehaviour>();
 			Scene = name;
@@ -98,6 +101,8 @@ namespace UnityEngine
 				r.visible = sees;
 				foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour) Send(c, sees ? "OnBecameVisible" : "OnBecameInvisible");
 			}
+			foreach (Object o in doomed) o.Kill();
+			doomed.Clear();
 			Objects.RemoveAll(go => go.destroyed);
 			Frame++;
 			Time.time += Time.deltaTime;

@@ -34,6 +34,7 @@ namespace UnityEngine
 			go.transform.rotation = rotation;
 			go.transform.localScale = src.transform.localScale;
 			Host.Add(go);
+			foreach (Component c in go.components) Host.Added(c);
 			return original is GameObject ? go : (Object)go.GetComponent(original.GetType());
 		}
 		public static Object Instantiate(Object original)
@@ -41,12 +42,16 @@ namespace UnityEngine
 			Transform t = (original as GameObject ?? ((Component)original).gameObject).transform;
 			return Instantiate(original, t.position, t.rotation);
 		}
+		// As in Unity, the object goes at the end of the frame.
 		public static void Destroy(Object obj)
 		{
-			if (Dead(obj)) return;
-			GameObject go = obj as GameObject;
+			if (!Dead(obj)) Host.doomed.Add(obj);
+		}
+		internal void Kill()
+		{
+			GameObject go = this as GameObject;
 			if (go != null) foreach (Component c in go.components) c.destroyed = true;
-			obj.destroyed = true;
+			destroyed = true;
 		}
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -119,7 +124,12 @@ namespace UnityEngine
 		public Collider collider { get { return gameObject.collider; } }
 		public new string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
-		internal virtual Component Copy() { return (Component)MemberwiseClone(); }
+		internal virtual Component Copy()
+		{
+			Component c = (Component)MemberwiseClone();
+			if (c is MonoBehaviour) ((MonoBehaviour)c).started = false;
+			return c;
+		}
 		public override string ToString() { return name; }
 	}
 
