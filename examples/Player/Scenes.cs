@@ -2,12 +2,13 @@
 // fields they read. Skins are blank styles named "<skin>[i]", textures blank placeholders.
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public static void Register()
 	{
 		Host.Register("mainmenu", MainMenu);
 		Host.Register("challengemenu", ChallengeMenu);
+		Host.Register("Piperoll2pC1", () => Scenes.Game<Game2ScriptC1, FlowEngineC1, CollisionScript1>());
 	}
 
 	public static GUISkin Skin(string name, int count)

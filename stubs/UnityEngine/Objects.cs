@@ -106,6 +106,14 @@ namespace UnityEngine
 			Host.Added(c);
 			return c;
 		}
+		// A 1x1x1 cube: a renderer and a box collider.
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			go.AddComponent<Renderer>();
+			go.AddComponent<BoxCollider>();
+			return go;
+		}
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in Host.Objects)
@@ -113,6 +121,8 @@ namespace UnityEngine
 			return null;
 		}
 	}
+
+	public enum PrimitiveType { Cube }
 
 	public class Component : Object
 	{

@@ -25,7 +25,18 @@ public class Game2Script : MonoBehaviour {
 	public Material[][][] pipeMatrixMaterial;
 	public int sumTap;
 	public GameObject closedSo, endSo, rollSo;
-	public static int[,] rotHelp;
+	public static int[,] rotHelp = RotHelp();
+	// [type, flowIn]: a straight or end pipe (0, 2 and 1, 3 join the same sides) turns to the side the fluid came in by;
+	// -1 leaves a pipe as it is: a source, the other types, a start pipe (no flowIn yet: -1).
+	private static int[,] RotHelp() {
+		int[,] r = (int[,])System.Array.CreateInstance(typeof(int), new int[] {7, 5}, new int[] {0, -1});
+		for (int t = 0; t < 7; t++) {
+			for (int f = -1; f < 4; f++) {
+				r[t, f] = (t == 1 || t == 6) ? f : -1;
+			}
+		}
+		return r;
+	}
 	public bool debug1, debug2, debug3;
 	public GameObject pump1prefab, bannerprefab;
 
