@@ -1,6 +1,6 @@
 // The host's part of Piperoll: what Unity would do around the scripts. It registers the scenes,
 // starts at "mainmenu" and plays the input given as arguments, e.g.
-//   click 320 375   drag 600 500 100 500   wait 50
+//   click 320 375   drag 600 500 100 500   wait 50   load Small
 // (GUI coordinates of the 640x960 screen, top left origin; wait counts frames).
 using System;
 using UnityEngine;
@@ -24,6 +24,11 @@ public static class Program
 			case "drag":
 				Host.Drag(float.Parse(args[i + 1]), float.Parse(args[i + 2]), float.Parse(args[i + 3]), float.Parse(args[i + 4]), 10);
 				i += 4;
+				break;
+			case "load":
+				Host.Load(args[i + 1]);
+				Host.Step();
+				i++;
 				break;
 			case "wait":
 				for (int n = int.Parse(args[i + 1]); n > 0; n--) Host.Step();

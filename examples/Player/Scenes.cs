@@ -9,6 +9,10 @@ public static partial class Scenes
 		Host.Register("mainmenu", MainMenu);
 		Host.Register("challengemenu", ChallengeMenu);
 		Host.Register("Piperoll2pC1", () => Scenes.Game<Game2ScriptC1, FlowEngineC1, CollisionScript1>());
+		Host.Register("levelmenu", LevelMenu);
+		foreach (string scene in levelmenuscript.AgeScenes)
+			if (scene != "") Host.Register(scene, () => Scenes.Game<Game2Script, FlowEngine, CollisionScript>());
+		Host.Register("Small", () => new GameObject("Small").AddComponent<Small>());
 	}
 
 	public static GUISkin Skin(string name, int count)
@@ -33,6 +37,14 @@ public static partial class Scenes
 		m.credits = Blank("credits");
 		m.restart = Blank("restart");
 		m.logo = Blank("logo");
+	}
+
+	static void LevelMenu()
+	{
+		new GameObject("Main Camera").AddComponent<Camera>();
+		levelmenuscript l = new GameObject("Menu").AddComponent<levelmenuscript>();
+		l.btnSkins = Skin("btnSkins", 50);
+		l.loading = Blank("loading");
 	}
 
 	static void ChallengeMenu()

@@ -12,6 +12,7 @@ public class TextureHandler1 : TextureHandler {
 		if (loadedAge != levelmenuscript.AgeToLoad)
 		{
 			Debug.Log("BIGLOAD");
+			LoadFluids();
 			loadedAge = (string)levelmenuscript.AgeToLoad;
 		}
 	}

@@ -14,6 +14,7 @@ public class TextureHandler2 : TextureHandler {
 		if (loadedAge != levelmenuscript.AgeToLoad)
 		{
 			Debug.Log("BIGLOAD");
+			LoadFluids();
 			loadedAge = (string)levelmenuscript.AgeToLoad;
 		}
 	}

@@ -16,6 +16,7 @@ public class TextureHandler4 : TextureHandler {
 		if (loadedAge != levelmenuscript.AgeToLoad)
 		{
 			Debug.Log("BIGLOAD");
+			LoadFluids();
 			loadedAge = (string)levelmenuscript.AgeToLoad;
 		}
 	}

@@ -15,9 +15,9 @@ public class RockChallengeTests
 	}
 
 	// A tap on cell (col, row) of the level: its spot on the screen of the scene's camera.
-	static void Tap(int col, int row) { Host.Click(160 + 64 * col, 141 + 64 * row); }
+	internal static void Tap(int col, int row) { Host.Click(160 + 64 * col, 141 + 64 * row); }
 
-	static void TurnToHints()
+	internal static void TurnToHints()
 	{
 		FlowEngine e = GameObject.Find("Main Camera").GetComponent<FlowEngine>();
 		for (int i = 0; i < e.getPosCount(); i++)

@@ -32,6 +32,7 @@ public class TextureHandler5 : TextureHandler
 		if (loadedAge != levelmenuscript.AgeToLoad)
 		{
 			Debug.Log("BIGLOAD");
+			LoadFluids();
 			loadedAge = levelmenuscript.AgeToLoad;
 		}
 	}

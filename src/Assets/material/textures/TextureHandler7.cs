@@ -24,6 +24,7 @@ public class TextureHandler7 : TextureHandler
 		if (loadedAge != levelmenuscript.AgeToLoad)
 		{
 			Debug.Log("BIGLOAD");
+			LoadFluids();
 			loadedAge = levelmenuscript.AgeToLoad;
 		}
 	}
