@@ -68,6 +68,101 @@ public class BuildLevelScript : MonoBehaviour {
 			}
 		}
 		flowe.setPosCount(n);
+		BuildScenery(age);
+	}
+
+	private List<AnimScript> sceneAnims = new List<AnimScript>();	// every anim: the tappable ones ("a<n>" in Game2Script.anims) and the rest
+	private List<int> replay = new List<int>(), replayWait = new List<int>();
+	private List<runLight> lights = new List<runLight>();
+	private List<Vector3> layerPlace = new List<Vector3>();	// where each far layer was built, and the camera then
+	private Vector3 camPlace;
+
+	// The age's scenery from Resources "Scenery/<age>" (README "Scenery"): one object a line, "<kind> x y z w h ...".
+	private void BuildScenery(string age) {
+		Game2Script.anims = new GameObject[10];
+		camPlace = transform.position;
+		birdSo.audio.mute = PlayerPrefs.GetInt("sound") == 0;
+		TextAsset data = Resources.Load("Scenery/" + age) as TextAsset;
+		if (data == null) {
+			return;
+		}
+		int a = 0, c = 0;
+		foreach (string line in data.text.Split('\n')) {
+			string[] f = line.Trim().Split(' ');
+			if (f[0] == "cavetex") {
+				for (int i = 0; i < cavetex.Length; i++) {
+					cavetex[i] = Resources.Load(f[1] + i) as Texture2D;
+				}
+			}
+			if (f.Length < 6) {
+				continue;
+			}
+			GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube);
+			go.name = f[0];
+			go.transform.position = new Vector3(F(f[1]), F(f[2]), F(f[3]));
+			go.transform.localScale = new Vector3(F(f[4]), F(f[5]), 1);
+			if (f[0] != "anim" || f[6] != "a") {
+				Destroy(go.collider);	// only the "a<n>" anims are tapped
+			}
+			if (f[0] == "bg") {
+				go.renderer.material.mainTexture = Resources.Load(f[6]) as Texture2D;
+				layers.Add(go.transform);
+				layerPlace.Add(go.transform.position);
+			} else if (f[0] == "cave") {
+				caveanims[c++] = go;
+			} else if (f[0] == "lamp") {
+				go.AddComponent<lampScript>().Start_Init();
+			} else if (f[0] == "taxi") {
+				go.AddComponent<TaxiScript>().Start_Init(F(f[6]), int.Parse(f[7]), int.Parse(f[8]));
+			} else if (f[0] == "light") {
+				runLight l = go.AddComponent<runLight>();
+				int type = int.Parse(f[6]);
+				go.name = "light" + type;
+				go.renderer.material.mainTexture = Resources.Load(f[9] + (type == 3 || type == 4 ? "0" : "")) as Texture2D;
+				if (type == 3) {
+					l.flame = Frames(f[9], 6);
+				} else if (type == 4) {
+					l.bird = Frames(f[9], 5);
+				}
+				if (type == 6) {	// the note's puff, out of sight: only its clones show
+					l.puffPref = GameObject.CreatePrimitive(PrimitiveType.Cube);
+					l.puffPref.name = "puff";
+					l.puffPref.transform.position = new Vector3(0, 1000, 0);
+					Destroy(l.puffPref.collider);
+				}
+				l.Start_Init(type);
+				l.setPivot(new Vector3(F(f[7]), F(f[8]), go.transform.position.z));
+				lights.Add(l);
+			} else if (f[0] == "anim") {
+				go.name = (f[6] == "a") ? "a" + a : f[6];
+				AnimScript s = go.AddComponent<AnimScript>();
+				s.Start_Init(int.Parse(f[8]), int.Parse(f[13]), int.Parse(f[9]), int.Parse(f[14]), f[10] == "1", go.transform.position, f[7]);
+				s.AddPosition(go.transform.position);
+				s.LoadIdle(f[12], f[11] == "1");
+				if (int.Parse(f[13]) > 0) {
+					s.LoadAction(f[15], f[11] == "1");
+				}
+				go.renderer.material.mainTexture = s.idle[0];
+				if (f[6] == "a") {
+					Game2Script.anims[a++] = go;
+				}
+				sceneAnims.Add(s);
+				replay.Add(int.Parse(f[16]));
+				replayWait.Add(int.Parse(f[16]));
+			}
+		}
+	}
+
+	private static float F(string s) {
+		return float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	private static Texture2D[] Frames(string path, int count) {
+		Texture2D[] t = new Texture2D[count];
+		for (int i = 0; i < count; i++) {
+			t[i] = Resources.Load(path + i) as Texture2D;
+		}
+		return t;
 	}
 
 	private TextureHandler Textures(string age) {
@@ -84,11 +179,11 @@ public class BuildLevelScript : MonoBehaviour {
 		return t.GetComponent<TextureHandler1>();
 	}
 
-	// The camera was dragged by (dx, dy) screen pixels; on an axis not at its border the far layers follow at half pace.
+	// The callers move the camera first (a drag; a jump to a leak with 1000s): the far layers keep half its way from where
+	// they were built, so they follow a drag at half pace and stay put at a border.
 	public void Scroll(float dx, float dy, int borderX, int borderY) {
-		float unit = 32 * (Screen.height / 480);
-		foreach (Transform l in layers) {
-			l.position = new Vector3(l.position.x - (borderX == 0 ? dx / unit / 2 : 0), l.position.y - (borderY == 0 ? dy / unit / 2 : 0), l.position.z);
+		for (int i = 0; i < layers.Count; i++) {
+			layers[i].position = layerPlace[i] + (transform.position - camPlace) * 0.5f;
 		}
 	}
 
@@ -104,12 +199,17 @@ public class BuildLevelScript : MonoBehaviour {
 		}
 	}
 
-	// One frame of the scenery's animations.
+	// One frame of the scenery's animations; an anim with a replay wait starts its idle again after that many frames.
 	public void AnimPlay() {
-		foreach (GameObject a in Game2Script.anims) {
-			if (a != null) {
-				a.GetComponent<AnimScript>().ChangeFrame(false);
+		for (int i = 0; i < sceneAnims.Count; i++) {
+			sceneAnims[i].ChangeFrame(false);
+			if (replay[i] > 0 && --replayWait[i] <= 0) {
+				sceneAnims[i].ChangeState(0, 0);
+				replayWait[i] = replay[i];
 			}
+		}
+		foreach (runLight l in lights) {
+			l.FoxUpdate();
 		}
 	}
 }

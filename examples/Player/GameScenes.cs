@@ -39,6 +39,7 @@ public static partial class Scenes
 		textures.AddComponent<TextureHandler6>();
 		textures.AddComponent<TextureHandler7>();
 		Sound("kisvaros");
+		GameScenery();
 		return cam;
 	}
 

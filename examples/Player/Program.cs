@@ -1,7 +1,8 @@
 // The host's part of Piperoll: what Unity would do around the scripts. It registers the scenes,
 // starts at "mainmenu" and plays the input given as arguments, e.g.
-//   click 320 375   drag 600 500 100 500   wait 50
-// (GUI coordinates of the 640x960 screen, top left origin; wait counts frames).
+//   click 320 375   drag 600 500 100 500   wait 50   show a0
+// (GUI coordinates of the 640x960 screen, top left origin; wait counts frames; show prints the first object of
+// that name: its place, whether its renderer draws, its textures, its GUIText).
 using System;
 using UnityEngine;
 
@@ -27,6 +28,10 @@ public static class Program
 				break;
 			case "wait":
 				for (int n = int.Parse(args[i + 1]); n > 0; n--) Host.Step();
+				i++;
+				break;
+			case "show":
+				Scenes.Show(args[i + 1]);
 				i++;
 				break;
 			default:
