@@ -9,6 +9,8 @@ public static partial class Scenes
 		Host.Register("mainmenu", MainMenu);
 		Host.Register("challengemenu", ChallengeMenu);
 		Host.Register("Piperoll2pC1", () => Scenes.Game<Game2ScriptC1, FlowEngineC1, CollisionScript1>());
+		Host.Register("Piperoll2aC2", () => Scenes.Game<Game2ScriptC2, FlowEngineC2, CollisionScript2>());
+		Host.Register("Piperoll2meC3", () => Scenes.Game<Game2ScriptC3, FlowEngineC3, CollisionScript3>());
 	}
 
 	public static GUISkin Skin(string name, int count)

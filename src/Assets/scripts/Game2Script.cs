@@ -726,7 +726,7 @@ public class Game2ScriptC2 : Game2Script
                 points = 0;
                 Debug.Log("vége");
             }
-            if (!debug3)
+            if (!debug3 && gui_time <= 0)
             {
                 PipeGraphicUpdate();
             }
