@@ -6,7 +6,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public class AsyncOperation { public bool isDone; }
+	public class AsyncOperation { }
 
 	public static class Application
 	{

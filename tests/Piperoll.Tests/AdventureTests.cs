@@ -17,7 +17,7 @@ public class AdventureTests
 
 	static Game2Script Win()
 	{
-		RockChallengeTests.TurnToHints();
+		Play.TurnToHints();
 		Game2Script g = Game();
 		for (int f = 0; f < 300 && !g.win; f++) Host.Step();
 		Assert.True(g.win);
@@ -34,7 +34,7 @@ public class AdventureTests
 		Assert.Equal("Rock_Age", levelmenuscript.AgeToLoad);
 		FlowEngine e = GameObject.Find("Main Camera").GetComponent<FlowEngine>();
 		Assert.Equal(0, e.getRotation(0, 2, 3));
-		RockChallengeTests.Tap(3, 2);
+		Play.Tap(3, 2);
 		Assert.Equal(1, e.getRotation(0, 2, 3));
 		Win();
 		Assert.InRange(PlayerPrefs.GetInt("stars1"), 1, 3);
@@ -76,7 +76,7 @@ public class AdventureTests
 		Texture first = c.renderer.material.mainTexture;
 		Play.Frames(10);
 		Assert.NotSame(first, c.renderer.material.mainTexture);
-		RockChallengeTests.Tap(3, 3);
+		Play.Tap(3, 3);
 		Assert.Empty(Game2Script.css);
 		Assert.Null(GameObject.Find("collision(Clone)"));
 	}
@@ -168,7 +168,7 @@ public class AdventureTests
 			levelmenuscript.LevelToLoad = n;
 			Play.Fresh(levelmenuscript.AgeScenes[(n - 1) / 20 % 5]);
 			Game2Script g = Game();
-			RockChallengeTests.TurnToHints();
+			Play.TurnToHints();
 			for (int f = 0; f < 300 && !g.win; f++) Host.Step();
 			Assert.True(g.win, "level " + n);
 		}

@@ -20,20 +20,10 @@ public class AnticChallengeTests : System.IDisposable
 
 	static FlowEngineC2 Engine() { return GameObject.Find("Main Camera").GetComponent<FlowEngineC2>(); }
 
-	// A tap on cell (col, row) of the level: its spot on the screen of the scene's camera.
-	static void Tap(int col, int row) { Host.Click(160 + 64 * col, 141 + 64 * row); }
-
 	static Game2ScriptC2 Won(int n)
 	{
 		Game2ScriptC2 game = Level(n);
-		FlowEngine e = Engine();
-		for (int i = 0; i < e.getPosCount(); i++)
-		{
-			int y = e.getPosY(i), x = e.getPosX(i), type = e.levelMatrix[0][y][x] % 100;
-			if (e.getPosZ(i) != 0 || type == 0 || type == 4 || type == 6) continue;
-			while (type == 1 ? e.getRotation(0, y, x) % 2 != e.getHintRotation(0, y, x) % 2 : e.getRotation(0, y, x) != e.getHintRotation(0, y, x))
-				Tap(x, y);
-		}
+		Play.TurnToHints();
 		for (int f = 0; f < 800 && !game.win; f++) Host.Step();
 		return game;
 	}
@@ -62,8 +52,8 @@ public class AnticChallengeTests : System.IDisposable
 	{
 		Level(21);
 		FlowEngine e = Engine();
-		Tap(3, 2);
-		Tap(3, 2);
+		Play.Tap(3, 2);
+		Play.Tap(3, 2);
 		Play.Frames(230);
 		Assert.Equal(0, Game2Script.points);
 		Assert.Equal(-1, e.getFrameMatrix(0, 2, 1));
@@ -80,12 +70,12 @@ public class AnticChallengeTests : System.IDisposable
 	{
 		Game2ScriptC2 game = Level(21);
 		FlowEngine e = Engine();
-		Tap(3, 2);
+		Play.Tap(3, 2);
 		Assert.Equal(0, e.getRotation(0, 2, 3));
 		Assert.Equal(1, PlayerPrefs.GetInt("sumtap"));
 		Assert.Equal(1, game.rollSo.audio.plays);
-		Tap(1, 2);
-		Tap(3, 1);
+		Play.Tap(1, 2);
+		Play.Tap(3, 1);
 		Assert.Equal(1, e.getRotation(0, 2, 1));
 		Assert.Equal(0, e.getRotation(0, 1, 3));
 		Assert.Equal(1, PlayerPrefs.GetInt("sumtap"));
@@ -108,7 +98,7 @@ public class AnticChallengeTests : System.IDisposable
 	public void AnOutflowBlinksItsPipeThenEndsTheLevelWithNoPoints()
 	{
 		Game2ScriptC2 game = Level(21);
-		Tap(3, 2);	// a wrong turn: the elbow joins top and right, the start pipe's right arm runs out
+		Play.Tap(3, 2);	// a wrong turn: the elbow joins top and right, the start pipe's right arm runs out
 		for (int f = 0; f < 400 && !game.win2; f++) Host.Step();
 		Assert.True(game.win2);
 		Assert.Equal(new Vector3(0, 2, 2), (Vector3)typeof(Game2ScriptC2).GetField("xvektor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game));
@@ -133,28 +123,7 @@ public class AnticChallengeTests : System.IDisposable
 	[Fact]
 	public void PauseAndWinScreenButtonsLoadWhatTheCodeSays()
 	{
-		Game2ScriptC2 game = Level(21);
-		Host.Click(584, 48);	// pause
-		Assert.True(game.isPaused);
-		Host.Click(494, 544);	// resume
-		Assert.False(game.isPaused);
-		foreach (var b in new[] { (174, "Piperoll2aC2"), (334, "challengemenu") })
-		{
-			Level(21);
-			Host.Click(584, 48);
-			Host.Requested = null;
-			Host.Click(b.Item1, 544);
-			Assert.Equal(b.Item2, Host.Requested);
-		}
-		Assert.True(PlayerPrefs.HasKey("sumtime"));
-		foreach (var b in new[] { (184, "Piperoll2aC2", 21), (324, "challengemenu", 21), (474, "Piperoll2aC2", 22) })
-		{
-			Won(21);
-			Host.Requested = null;
-			Host.Click(b.Item1, 642);
-			Assert.Equal(b.Item2, Host.Requested);
-			Assert.Equal(b.Item3, challengemenuscript.LevelToLoad);
-		}
+		Play.PauseAndWinButtons("Piperoll2aC2", 21, Level, () => Won(21));
 	}
 
 	[Fact]

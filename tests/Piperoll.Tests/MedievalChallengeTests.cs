@@ -24,13 +24,12 @@ public class MedievalChallengeTests : System.IDisposable
 
 	static FlowEngineC3 Engine() { return GameObject.Find("Main Camera").GetComponent<FlowEngineC3>(); }
 
-	static void Tap(int col, int row) { Host.Click(160 + 64 * col, 141 + 64 * row); }
 
 	static Game2ScriptC3 Won41()
 	{
 		Game2ScriptC3 game = Level(41);
-		Tap(3, 2);
-		Tap(3, 2);
+		Play.Tap(3, 2);
+		Play.Tap(3, 2);
 		for (int f = 0; f < 300 && !game.win; f++) Host.Step();
 		return game;
 	}
@@ -78,7 +77,7 @@ public class MedievalChallengeTests : System.IDisposable
 		int n = e.getPosCount(), turned = 0;
 		int[] before = new int[n];
 		for (int i = 0; i < n; i++) before[i] = e.getRotation(0, e.getPosY(i), e.getPosX(i));
-		Tap(3, 2);
+		Play.Tap(3, 2);
 		Assert.Equal(0, e.getRotation(0, 2, 3));	// 3 + 1: FlowEngineC3.setRotation wraps
 		for (int i = 0; i < n; i++)
 		{
@@ -149,7 +148,7 @@ public class MedievalChallengeTests : System.IDisposable
 		Texture first = col.renderer.material.mainTexture;
 		Play.Frames(12);
 		Assert.NotSame(first, col.renderer.material.mainTexture);
-		Tap(3, 2);	// a1 turns: its flow stops
+		Play.Tap(3, 2);	// a1 turns: its flow stops
 		Play.Frames(5);
 		Assert.Null(GameObject.Find("collision(Clone)"));
 	}
@@ -157,27 +156,7 @@ public class MedievalChallengeTests : System.IDisposable
 	[Fact]
 	public void PauseAndWinScreenButtonsLoadWhatTheCodeSays()
 	{
-		Game2ScriptC3 game = Level(41);
-		Host.Click(584, 48);	// pause
-		Assert.True(game.isPaused);
-		Host.Click(494, 544);	// resume
-		Assert.False(game.isPaused);
-		foreach (var b in new[] { (174, "Piperoll2meC3"), (334, "challengemenu") })
-		{
-			Level(41);
-			Host.Click(584, 48);
-			Host.Requested = null;
-			Host.Click(b.Item1, 544);
-			Assert.Equal(b.Item2, Host.Requested);
-		}
-		foreach (var b in new[] { (184, "Piperoll2meC3", 41), (324, "challengemenu", 41), (474, "Piperoll2meC3", 42) })
-		{
-			Won41();
-			Host.Requested = null;
-			Host.Click(b.Item1, 642);
-			Assert.Equal(b.Item2, Host.Requested);
-			Assert.Equal(b.Item3, challengemenuscript.LevelToLoad);
-		}
+		Play.PauseAndWinButtons("Piperoll2meC3", 41, Level, () => Won41());
 	}
 
 	[Fact]

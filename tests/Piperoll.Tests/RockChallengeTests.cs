@@ -27,25 +27,10 @@ public class RockChallengeTests : System.IDisposable
 		return Game();
 	}
 
-	// A tap on cell (col, row): its spot on the screen of the scene's camera.
-	internal static void Tap(int col, int row) { Host.Click(160 + 64 * col, 141 + 64 * row); }
-
-	internal static void TurnToHints()
-	{
-		FlowEngine e = Engine();
-		for (int i = 0; i < e.getPosCount(); i++)
-		{
-			int y = e.getPosY(i), x = e.getPosX(i), type = e.levelMatrix[0][y][x] % 100;
-			if (e.getPosZ(i) != 0 || type == 0 || type == 4 || type == 6) continue;
-			while (type == 1 ? e.getRotation(0, y, x) % 2 != e.getHintRotation(0, y, x) % 2 : e.getRotation(0, y, x) != e.getHintRotation(0, y, x))
-				Tap(x, y);
-		}
-	}
-
 	static Game2ScriptC1 WinLevel1()
 	{
 		Game2ScriptC1 game = Level(1);
-		TurnToHints();
+		Play.TurnToHints();
 		for (int f = 0; f < 300 && !game.win; f++) Host.Step();
 		Host.Step();
 		return game;
@@ -82,14 +67,14 @@ public class RockChallengeTests : System.IDisposable
 	public void ATapTurnsAPipeAQuarterButNotASourceAnEndOrAnEmptyCell()
 	{
 		Level(1);
-		Tap(4, 2);
+		Play.Tap(4, 2);
 		Assert.Equal(3, FlowEngine.rotationMatrix[0][2][4]);
 		Assert.Equal(1, PlayerPrefs.GetInt("sumtap"));
-		Tap(4, 2);
+		Play.Tap(4, 2);
 		Assert.Equal(0, FlowEngine.rotationMatrix[0][2][4]);
-		Tap(1, 2);
-		Tap(4, 1);
-		Tap(5, 2);
+		Play.Tap(1, 2);
+		Play.Tap(4, 1);
+		Play.Tap(5, 2);
 		Assert.Equal(1, FlowEngine.rotationMatrix[0][2][1]);
 		Assert.Equal(0, FlowEngine.rotationMatrix[0][1][4]);
 		Assert.Equal(2, PlayerPrefs.GetInt("sumtap"));
@@ -101,7 +86,7 @@ public class RockChallengeTests : System.IDisposable
 		Game2ScriptC1 game = Level(1);
 		Play.Frames(40);
 		Assert.Equal(-1, FlowEngine.frameMatrix[0][2][3]);
-		TurnToHints();
+		Play.TurnToHints();
 		int first = -1, second = -1;
 		for (int f = 0; f < 300 && !game.win; f++)
 		{
@@ -145,7 +130,7 @@ public class RockChallengeTests : System.IDisposable
 		Texture shown = collision.renderer.material.mainTexture;
 		Play.Frames(10);
 		Assert.NotSame(shown, collision.renderer.material.mainTexture);
-		Tap(3, 3);
+		Play.Tap(3, 3);
 		Play.Frames(5);
 		Assert.Null(GameObject.Find("collision(Clone)"));
 	}
@@ -190,7 +175,7 @@ public class RockChallengeTests : System.IDisposable
 		for (int n = 1; n <= 20; n++)
 		{
 			Game2ScriptC1 game = Level(n);
-			TurnToHints();
+			Play.TurnToHints();
 			for (int f = 0; f < 1500 && !game.win; f++) Host.Step();
 			Assert.True(game.win && Game2Script.points > 0, "level " + n);
 			Assert.Equal(Game2Script.points, PlayerPrefs.GetInt("pointsC" + n));
