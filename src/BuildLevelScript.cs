@@ -175,6 +175,8 @@ public class BuildLevelScript : MonoBehaviour {
 			return t.GetComponent<TextureHandler4>();
 		} else if (age == "Maffia_Age") {
 			return t.GetComponent<TextureHandler5>();
+		} else if (age == "Oil_Age") {
+			return t.GetComponent<TextureHandler6>();
 		}
 		return t.GetComponent<TextureHandler1>();
 	}

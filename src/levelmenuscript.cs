@@ -7,7 +7,7 @@ public class levelmenuscript : MonoBehaviour {
 	public static int LevelToLoad = 1;
 	public static string AgeToLoad = "";
 	public static string[] Ages = {"Rock_Age", "Antic_Age", "Medieval_Age", "Western_Age", "Maffia_Age", "Oil_Age"};
-	public static string[] AgeScenes = {"Piperoll2p", "Piperoll2a", "Piperoll2me", "Piperoll2w", "Piperoll2ma", ""};	// Oil: no game scene
+	public static string[] AgeScenes = {"Piperoll2p", "Piperoll2a", "Piperoll2me", "Piperoll2w", "Piperoll2ma", "Piperoll2o"};
 	public Texture2D bg;
 	public Texture2D loading;
 	public GUISkin btnSkins;
@@ -29,7 +29,7 @@ public class levelmenuscript : MonoBehaviour {
 		if (age < 0) {
 			for (int k = 0; k < Ages.Length; k++) {
 				bool open = PlayerPrefs.HasKey("lock" + Ages[k]);
-				if (GUI.Button(new Rect(64 + 480 * k + eltolx, 96, 512, 512), null, btnSkins.customStyles[43 + k % 3]) && eltolx == -480 * k && open && AgeScenes[k] != "") {
+				if (GUI.Button(new Rect(64 + 480 * k + eltolx, 96, 512, 512), null, btnSkins.customStyles[43 + k % 3]) && eltolx == -480 * k && open) {
 					AgeToLoad = Ages[k];
 				}
 				if (!open) {

@@ -13,7 +13,7 @@ public static partial class Scenes
 		Host.Register("Piperoll2meC3", () => Scenes.Game<Game2ScriptC3, FlowEngineC3, CollisionScript3>());
 		Host.Register("levelmenu", LevelMenu);
 		foreach (string scene in levelmenuscript.AgeScenes)
-			if (scene != "") Host.Register(scene, () => Scenes.Game<Game2Script, FlowEngine, CollisionScript>());
+			Host.Register(scene, () => Scenes.Game<Game2Script, FlowEngine, CollisionScript>());
 		Host.Register("Small", () => new GameObject("Small").AddComponent<Small>());
 	}
 

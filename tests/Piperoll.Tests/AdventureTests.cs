@@ -105,6 +105,28 @@ public class AdventureTests
 	}
 
 	[Fact]
+	public void OilLevelOneOpensFromTheLevelMenuFlowsInTextureHandler6AndIsWon()
+	{
+		LevelMenu();
+		PlayerPrefs.SetInt("lockOil_Age", 0);
+		PlayerPrefs.SetInt("stars101", 0);
+		for (int i = 0; i < 5; i++)
+		{
+			Host.Drag(620, 300, 20, 300, 10);
+			Play.Frames(30);
+		}
+		Host.Click(320, 350);
+		Host.Click(64, 100);
+		Assert.Equal("Piperoll2o", Host.Scene);
+		Win();
+		Assert.InRange(PlayerPrefs.GetInt("stars101"), 1, 3);
+		Assert.Equal(0, PlayerPrefs.GetInt("stars102"));
+		Texture ketto = GameObject.Find("x3y2").renderer.material.GetTexture("_ketto");
+		Assert.NotNull(ketto);
+		Assert.Contains(ketto, GameObject.Find("Textures").GetComponent<TextureHandler6>().wtomb2);
+	}
+
+	[Fact]
 	public void PauseResumesRetriesAndGoesToTheLevelMenu()
 	{
 		levelmenuscript.LevelToLoad = 1;
@@ -161,16 +183,20 @@ public class AdventureTests
 	}
 
 	[Fact]
-	public void EveryShippedLevelIsWonByItsHintRotations()
+	public void EveryShippedLevelIsWonByItsHintRotationsInItsAgesFluids()
 	{
 		for (int n = 1; n <= 120; n++)
 		{
 			levelmenuscript.LevelToLoad = n;
-			Play.Fresh(levelmenuscript.AgeScenes[(n - 1) / 20 % 5]);
+			Play.Fresh(levelmenuscript.AgeScenes[(n - 1) / 20]);
 			Game2Script g = Game();
 			Play.TurnToHints();
 			for (int f = 0; f < 300 && !g.win; f++) Host.Step();
 			Assert.True(g.win, "level " + n);
+			FlowEngine e = g.GetComponent<FlowEngine>();
+			for (int i = 0; i < e.getPosCount(); i++)	// every flowing pipe is drawn in its age's fluids
+				if (e.getFrameMatrix(e.getPosZ(i), e.getPosY(i), e.getPosX(i)) > 0)
+					Assert.NotNull(e.getPipeMatrix(e.getPosZ(i), e.getPosY(i), e.getPosX(i)).renderer.material.GetTexture("_ketto"));
 		}
 	}
 }

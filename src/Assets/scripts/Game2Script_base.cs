@@ -40,7 +40,7 @@ public class Game2Script : MonoBehaviour {
 	public bool debug1, debug2, debug3;
 	public GameObject pump1prefab, bannerprefab;
 
-	// The adventure's own game (scenes Piperoll2p, Piperoll2a, Piperoll2me, Piperoll2w, Piperoll2ma) on the base
+	// The adventure's own game (scenes Piperoll2p, Piperoll2a, Piperoll2me, Piperoll2w, Piperoll2ma, Piperoll2o) on the base
 	// FlowEngine. Its messages are private: Game2ScriptC1/C2/C3 define their own, which the engine calls instead.
 	private FlowEngine flowe;
 	private BuildLevelScript builder;
@@ -57,7 +57,7 @@ public class Game2Script : MonoBehaviour {
 		levelmenuscript.AgeToLoad = levelmenuscript.Ages[(level - 1) / 20];
 		flowe = GetComponent<FlowEngine>();
 		builder = GetComponent<BuildLevelScript>();
-		texClass = (TextureHandler)GameObject.Find("Textures").GetComponent(System.Type.GetType("TextureHandler" + ((level - 1) / 20 % 5 + 1)));
+		texClass = (TextureHandler)GameObject.Find("Textures").GetComponent(System.Type.GetType("TextureHandler" + ((level - 1) / 20 + 1)));
 		mcamera = gameObject;
 		ScrollerFrame = new Rect(0, 0, 12, 16);
 		css.Clear();
