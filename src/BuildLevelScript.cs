@@ -165,7 +165,7 @@ public class BuildLevelScript : MonoBehaviour {
 		return t;
 	}
 
-	private TextureHandler Textures(string age) {
+	public TextureHandler Textures(string age) {
 		GameObject t = GameObject.Find("Textures");
 		if (age == "Antic_Age") {
 			return t.GetComponent<TextureHandler2>();

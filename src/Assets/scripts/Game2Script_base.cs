@@ -57,7 +57,7 @@ public class Game2Script : MonoBehaviour {
 		levelmenuscript.AgeToLoad = levelmenuscript.Ages[(level - 1) / 20];
 		flowe = GetComponent<FlowEngine>();
 		builder = GetComponent<BuildLevelScript>();
-		texClass = (TextureHandler)GameObject.Find("Textures").GetComponent(System.Type.GetType("TextureHandler" + ((level - 1) / 20 + 1)));
+		texClass = builder.Textures(levelmenuscript.AgeToLoad);
 		mcamera = gameObject;
 		ScrollerFrame = new Rect(0, 0, 12, 16);
 		css.Clear();
