@@ -75,7 +75,7 @@ public class AnimScript : MonoBehaviour {
 	public void ChangeState(int s, int sp) {
 		if (s==-1 ) GetComponent<Renderer>().enabled = false;
 		if (s!=state) {
-			GetComponent<Renderer>().enabled = true;
+			GetComponent<Renderer>().enabled = s != -1;
 			if ((s == 1 && iframe_mov != -1 && play) || s==0) {
 				if (s == 0 && sp > 0) ispeed=sp; else
 				if (s == 1 && sp > 0) mspeed=sp;

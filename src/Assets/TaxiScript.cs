@@ -30,7 +30,7 @@ public class TaxiScript : MonoBehaviour {
 	void FixedUpdate () {
 
 		transform.position = new Vector3(transform.position.x+(speed/3), transform.position.y, transform.position.z);
-		if (transform.position.x >= Game2Script.scroll_world_width || transform.position.x <=-11.0F)
+		if (speed > 0 && transform.position.x >= Game2Script.scroll_world_width || speed < 0 && transform.position.x <=-11.0F)
 		{
 			Start_Init (0,0,sorszam);
 		}

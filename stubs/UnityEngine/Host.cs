@@ -80,7 +80,8 @@ namespace UnityEngine
 				}
 		}
 
-		// One frame: Start for new scripts, FixedUpdate, Update, OnGUI, the visibility messages,
+		// One frame: Start for new scripts, FixedUpdate, Update, OnGUI, the visibility messages (as in Unity, a
+	// disabled renderer is seen by no camera),
 		// then what was destroyed goes and a requested scene loads.
 		public static void Step()
 		{
@@ -96,7 +97,7 @@ namespace UnityEngine
 			{
 				Renderer r = go.renderer;
 				if (cam == null || go.destroyed || r == null) continue;
-				bool sees = cam.Sees(go.transform.position, go.transform.localScale * 0.5f);
+				bool sees = r.enabled && cam.Sees(go.transform.position, go.transform.localScale * 0.5f);
 				if (sees == r.visible) continue;
 				r.visible = sees;
 				foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour) Send(c, sees ? "OnBecameVisible" : "OnBecameInvisible");

@@ -10,9 +10,11 @@ public class AnticChallengeTests : System.IDisposable
 	// The menus' statics back as the program starts, for the tests that follow.
 	public void Dispose() { challengemenuscript.AgeToLoad = challengemenuscript.ChallengeToLoad = ""; }
 
-	static Game2ScriptC2 Level(int n)
+	static Game2ScriptC2 Level(int n) { return Level(n, "Antic_Age"); }
+
+	static Game2ScriptC2 Level(int n, string age)
 	{
-		challengemenuscript.AgeToLoad = "Antic_Age";
+		challengemenuscript.AgeToLoad = age;
 		challengemenuscript.LevelToLoad = n;
 		Play.Fresh("Piperoll2aC2");
 		return GameObject.Find("Main Camera").GetComponent<Game2ScriptC2>();
@@ -20,9 +22,9 @@ public class AnticChallengeTests : System.IDisposable
 
 	static FlowEngineC2 Engine() { return GameObject.Find("Main Camera").GetComponent<FlowEngineC2>(); }
 
-	static Game2ScriptC2 Won(int n)
+	static Game2ScriptC2 Won(int n, string age = "Antic_Age")
 	{
-		Game2ScriptC2 game = Level(n);
+		Game2ScriptC2 game = Level(n, age);
 		Play.TurnToHints();
 		for (int f = 0; f < 800 && !game.win; f++) Host.Step();
 		return game;
@@ -124,6 +126,8 @@ public class AnticChallengeTests : System.IDisposable
 	public void PauseAndWinScreenButtonsLoadWhatTheCodeSays()
 	{
 		Play.PauseAndWinButtons("Piperoll2aC2", 21, Level, () => Won(21));
+		// a Western challenge: its pause and win buttons both load its own scene
+		Play.PauseAndWinButtons("Piperoll2wC4", 21, n => Level(n, "Western_Age"), () => Won(21, "Western_Age"));
 	}
 
 	[Fact]

@@ -119,6 +119,22 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void OnAScreenWiderThan640ASwipeStillGlidesToTheNextAge()
+	{
+		Play.Fresh("mainmenu");
+		Host.Click(300, 520);
+		challengemenuscript c = GameObject.Find("Menu").GetComponent<challengemenuscript>();
+		Screen.width = 1280;
+		try
+		{
+			Host.Drag(500, 300, 200, 300, 10);
+			Play.Frames(30);
+		}
+		finally { Screen.width = 640; }
+		Assert.Equal(-480, c.eltolx);
+	}
+
+	[Fact]
 	public void ChallengeMenuBackGoesToTheAgesThenTheMainMenu()
 	{
 		Play.Fresh("mainmenu");

@@ -19,6 +19,19 @@ public static class Play
 		Host.Step();
 	}
 
+	// Plays a level of the test's own, "<folder>level<n>", on a grid of the given height: Resources come from a
+	// folder holding just that level (art comes back blank, as it does for the shipped levels).
+	public static void OwnLevel(string folder, int n, string text, int height, System.Action play)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "piperoll-data-" + System.Guid.NewGuid()), data = Application.dataPath;
+		Directory.CreateDirectory(Path.Combine(dir, "Resources", folder));
+		File.WriteAllText(Path.Combine(dir, "Resources", folder, "level" + n + ".txt"), text);
+		Application.dataPath = dir;
+		Game2Script.world_height = height;
+		try { play(); }
+		finally { Application.dataPath = data; Game2Script.world_height = 40; }
+	}
+
 	public static void Frames(int n)
 	{
 		for (; n > 0; n--) Host.Step();

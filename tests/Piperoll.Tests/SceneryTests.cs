@@ -43,6 +43,9 @@ public class SceneryTests : System.IDisposable
 		Assert.Equal(new[] { "lizard_i_f0", "lizard_i_f1", "lizard_i_f2", "lizard_i_f0" }, Shown("a1", 40));
 		Host.Click(64, 448);	// the lizard, left of the level
 		Assert.Equal(new[] { "lizard_a_f0", "lizard_a_f1", "lizard_a_f2", "lizard_a_f1", "lizard_i_f0", "lizard_i_f1", "lizard_i_f2", "lizard_i_f0" }, Shown("a1", 40));
+		Host.Click(64, 448);	// its action again, then inactive: hidden
+		GameObject.Find("a1").GetComponent<AnimScript>().ChangeState(-1, 0);
+		Assert.False(R("a1").enabled);
 	}
 
 	[Fact]
@@ -99,6 +102,10 @@ public class SceneryTests : System.IDisposable
 		x = taxi.transform.position.x;
 		Assert.True(x == -11 || x == Game2Script.scroll_world_width);
 		Assert.Equal(x == -11 ? "decor-limo" : "taxi", Tex("taxi"));
+		taxi.Start_Init(0, 0, 1);	// the lane's second car starts five units further out, and drives in too
+		x = taxi.transform.position.x;
+		Play.Frames(3);
+		Assert.Equal(x + taxi.speed, taxi.transform.position.x, 3);
 	}
 
 	[Fact]
@@ -174,12 +181,13 @@ public class SceneryTests : System.IDisposable
 	}
 
 	[Fact]
-	public void AVisibleObjectDrawsOnlyInTheCameraView()
+	public void AVisibleObjectRestsOutOfTheCameraViewAndShowsAgainInIt()
 	{
 		Level("Rock_Age", 4);	// 7x6 cells: the camera goes 3 units down
-		Assert.True(R("sun").enabled);
+		visible sun = GameObject.Find("sun").GetComponent<visible>();
+		Assert.True(R("sun").enabled && sun.enabled);
 		Host.Drag(320, 700, 320, 400, 10);	// the camera goes down: the sun at the top leaves the view
-		Assert.False(R("sun").enabled);
+		Assert.False(sun.enabled);
 		Host.Drag(320, 400, 320, 700, 10);
 		Assert.True(R("sun").enabled);
 	}

@@ -7,6 +7,6 @@ public class visible : MonoBehaviour {
 	}
 
 	void OnBecameInvisible() {
-    	renderer.enabled = false ;
+    	enabled = false ;
 	}
 }

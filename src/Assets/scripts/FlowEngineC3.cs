@@ -132,7 +132,7 @@ public class FlowEngineC3 : FlowEngine
 						startPipesH.Add(new Vector3(j, i + 1, 0f));
 						startTypes.Add(levelMatrix[0][i + 1][j] / 100);
 					}
-					else if (rotationMatrix[0][i][j] == 1 && levelMatrix[0][i][j] != levelMatrix[0][i][j - 1])
+					else if (rotationMatrix[0][i][j] == 1 && (j == 0 || levelMatrix[0][i][j] != levelMatrix[0][i][j - 1]))
 					{
 						frameMatrix[0][i][j + 1] = 1;
 						levelMatrix[0][i][j + 1] = levelMatrix[0][i][j];
@@ -844,7 +844,7 @@ public class FlowEngineC3 : FlowEngine
 					closed = false;
 				}
 			}
-			if (levelMatrix[1][a2 / 3][a3 / 3] == 0 || a1 != 0)
+			if ((levelMatrix[1][a2 / 3][a3 / 3] == 0 || a1 != 0) && a2 - 1 >= 0)
 			{
 				if (tombFluid[a1][a2 - 1][a3] < 100 && tombFluid[a1][a2 - 1][a3] > 50)
 				{

@@ -242,7 +242,7 @@ public class Game2ScriptC2 : Game2Script
                     }
                     else if (challengemenuscript.AgeToLoad == "Western_Age")
                     {
-                        Application.LoadLevel("Piperoll2w");
+                        Application.LoadLevel("Piperoll2wC4");
                     }
                     else if (challengemenuscript.AgeToLoad == "Maffia_Age")
                     {
@@ -298,7 +298,7 @@ public class Game2ScriptC2 : Game2Script
                             }
                             else if (challengemenuscript.AgeToLoad == "Western_Age")
                             {
-                                Application.LoadLevel("Piperoll2w");
+                                Application.LoadLevel("Piperoll2wC4");
                             }
                             else if (challengemenuscript.AgeToLoad == "Maffia_Age")
                             {

@@ -141,7 +141,7 @@ public class FlowEngineC1 : FlowEngine {
 
                             } else
                                 if (rotationMatrix[0][i][j] == 1) {
-                                    if(levelMatrix[0][i][j] != levelMatrix[0][i][j-1]) {
+                                    if(j == 0 || levelMatrix[0][i][j] != levelMatrix[0][i][j-1]) {
                                     frameMatrix[0][i][j + 1] = 1;
                                     levelMatrix[0][i][j + 1] = levelMatrix[0][i][j];
                                     startPipesH.Add((new Vector3(j + 1, i, 0)));
@@ -752,7 +752,7 @@ public class FlowEngineC1 : FlowEngine {
                 }
             }
 
-            if (levelMatrix[1][a2 / 3][a3 / 3] == 0 || a1 != 0 || a2 + 1 >= Game2Script.world_height * 3) {
+            if ((levelMatrix[1][a2 / 3][a3 / 3] == 0 || a1 != 0) && a2 + 1 < Game2Script.world_height * 3) {
                 if (tombFluid[a1][a2 + 1][a3] < 100 && tombFluid[a1][a2 + 1][a3] > 50) {
                     if (small && ((tombFluid[a1][a2 + 1][a3]) % 50) == startPipesType[sys]) {
                         RunFrom(a1, a2 + 1, a3, sys, tombFluidSmall, tombFluid, 0, small);
@@ -818,7 +818,7 @@ public class FlowEngineC1 : FlowEngine {
                     closed = false;
                 }
             }
-            if (levelMatrix[1][a2 / 3][a3 / 3] == 0 || a1 != 0) {
+            if ((levelMatrix[1][a2 / 3][a3 / 3] == 0 || a1 != 0) && a2 - 1 >= 0) {
                 if (tombFluid[a1][a2 - 1][a3] < 100 && tombFluid[a1][a2 - 1][a3] > 50) {
                     if (small && ((tombFluid[a1][a2 - 1][a3]) % 50) == startPipesType[sys]) {
                         RunFrom(a1, a2 - 1, a3, sys, tombFluidSmall, tombFluid, 2, small);

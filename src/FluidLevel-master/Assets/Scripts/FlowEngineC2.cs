@@ -142,7 +142,7 @@ public class FlowEngineC2 : FlowEngine
                         startPipesH.Add(new Vector3(j, i + 1, 0));
                         saux.Add(levelMatrix[0][i + 1][j] / 100);
                     }
-                    else if (rotationMatrix[0][i][j] == 1 && levelMatrix[0][i][j]!=levelMatrix[0][i][j-1])
+                    else if (rotationMatrix[0][i][j] == 1 && (j == 0 || levelMatrix[0][i][j]!=levelMatrix[0][i][j-1]))
                     {
                         frameMatrix[0][i][j + 1] = 1;
                         levelMatrix[0][i][j + 1] = levelMatrix[0][i][j];

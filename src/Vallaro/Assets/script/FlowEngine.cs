@@ -249,7 +249,7 @@ public class FlowEngine : MonoBehaviour {
 						levelMatrix[0][i+1][i2] = levelMatrix[0][i][i2];
 						startPipesH.Add(new Vector3((float)(i2),(float)(i+1),0));
 						ll.Add(levelMatrix[0][i+1][i2]/100);
-					}else if(rotationMatrix[0][i][i2]==1 && levelMatrix[0][i][i2]!=levelMatrix[0][i][i2-1]){
+					}else if(rotationMatrix[0][i][i2]==1 && (i2==0 || levelMatrix[0][i][i2]!=levelMatrix[0][i][i2-1])){
 						frameMatrix[0][i][i2+1]=1;
 						levelMatrix[0][i][i2+1] = levelMatrix[0][i][i2];
 						startPipesH.Add(new Vector3((float)(i2+1),(float)(i),0));
@@ -838,7 +838,7 @@ public class FlowEngine : MonoBehaviour {
 							
 							if (!hit) {
 								cs = -1;
-								if (wrongIn [a5] == 0 && levelMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] == 0 && levelMatrix [az] [(int)a.y + 1] [(int)a.x] == 0) {
+								if (wrongIn [a5] == 0 && ((a.y + 1f) >= Game2Script.world_height || levelMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] == 0 && levelMatrix [az] [(int)a.y + 1] [(int)a.x] == 0)) {
 											wrongIn [a5] = 1;
 										}
 							}
@@ -978,6 +978,7 @@ public class FlowEngine : MonoBehaviour {
 							cs2 = -1;
 							cs3 = 0;
 							hit = false;
+							if ((a.y - 1f) >= 0f) {
 							cs2 = getFluidOut ((int)a.z, (int)a.y - 1, (int)a.x, 2);
 							
 							if (
@@ -1063,10 +1064,11 @@ public class FlowEngine : MonoBehaviour {
 									}
 								}	
 							}
+							}
 							
 							if (!hit) {
 								cs2 = -1;
-								if (wrongIn [a5] == 0 && levelMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] == 0 && levelMatrix [az] [(int)a.y - 1] [(int)a.x] == 0) {
+								if (wrongIn [a5] == 0 && ((a.y - 1f) < 0f || levelMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] == 0 && levelMatrix [az] [(int)a.y - 1] [(int)a.x] == 0)) {
 											wrongIn [a5] = 1;
 										}
 							}
@@ -1652,7 +1654,7 @@ public class FlowEngine : MonoBehaviour {
 
 			}
 			//down
-			if (levelMatrix [1] [a2 / 3] [a3 / 3] == 0 || a1 != 0 || a2 + 1 >= Game2Script.world_height * 3) {
+			if ((levelMatrix [1] [a2 / 3] [a3 / 3] == 0 || a1 != 0) && a2 + 1 < Game2Script.world_height * 3) {
 				if (tombFluid [a1] [a2 + 1] [a3] < 100 && tombFluid [a1] [a2 + 1] [a3] > 50) {
 					if (small && tombFluid [a1] [a2 + 1] [a3] % 50 == startPipesType [sys]) {
 						if(inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3]){
@@ -1692,9 +1694,11 @@ public class FlowEngine : MonoBehaviour {
 				} else if (levelMatrix [a1] [(a2 + 1) / 3] [a3 / 3] == 0 && tombFluid [a1] [a2 + 1] [a3] == -3 && levelMatrix [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3] == 0 && tombFluid [a1] [a2 + 1] [a3] == -3) {
 					wrongIn [sys] = 1;
 				}
+			} else if (a2 + 1 >= Game2Script.world_height * 3) {
+				wrongIn [sys] = 1;
 			}
 			//up
-			if (levelMatrix [1] [a2 / 3] [a3 / 3] == 0 || a1 != 0) {
+			if ((levelMatrix [1] [a2 / 3] [a3 / 3] == 0 || a1 != 0) && a2 - 1 >= 0) {
 				if (tombFluid [a1] [a2 - 1] [a3] < 100 && tombFluid [a1] [a2 - 1] [a3] > 50) {
 					if (small && tombFluid [a1] [a2 - 1] [a3] % 50 == startPipesType [sys]) {
 						if(inoutarraylist [a1] [(a2 - 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [(a2 - 1) / 3] [a3 / 3]){
@@ -1736,6 +1740,8 @@ public class FlowEngine : MonoBehaviour {
 				} else if (levelMatrix [a1] [(a2 - 1) / 3] [a3 / 3] == 0 && tombFluid [a1] [a2 - 1] [a3] == -1 && levelMatrix [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3] == 0 && tombFluid [(a1 == 0 ? 1 : 0)] [a2 - 1] [a3] == -1) {
 					wrongIn [sys] = 1;
 				}
+			} else if (a2 - 1 < 0) {
+				wrongIn [sys] = 1;
 			}
 		}
 	}
