@@ -81,7 +81,7 @@ namespace UnityEngine
 		}
 
 		// One frame: Start for new scripts, FixedUpdate, Update, OnGUI, the visibility messages (as in Unity, a
-	// disabled renderer is seen by no camera),
+		// disabled renderer is seen by no camera),
 		// then what was destroyed goes and a requested scene loads.
 		public static void Step()
 		{
