@@ -229,7 +229,7 @@ public class FlowEngine : MonoBehaviour {
 		}
 	}
 	public void Start_Init(){
-		ArrayList ll = new ArrayList ();
+		ArrayList startTypes = new ArrayList ();
 		int i;
 		for (i = 0; i < Game2Script.world_height; i++) {
 			for(int i2=0; i2 < Game2Script.world_width; i2++) {
@@ -237,23 +237,23 @@ public class FlowEngine : MonoBehaviour {
 					if(rotationMatrix[0][i][i2]==0){
 						frameMatrix[0][i-1][i2]=1;
 						levelMatrix[0][i-1][i2] = levelMatrix[0][i][i2];
-						startPipesH.Add(new Vector3((float)i2,(float)(i-1),0));
-						ll.Add(levelMatrix[0][i-1][i2]/100);
+						startPipesH.Add(new Vector3(i2,i-1,0));
+						startTypes.Add(levelMatrix[0][i-1][i2]/100);
 					}else if(rotationMatrix[0][i][i2]==3){
 						frameMatrix[0][i][i2-1]=1;
 						levelMatrix[0][i][i2-1] = levelMatrix[0][i][i2];
-						startPipesH.Add(new Vector3((float)(i2-1),(float)(i),0));
-						ll.Add(levelMatrix[0][i][i2-1]/100);
+						startPipesH.Add(new Vector3(i2-1,i,0));
+						startTypes.Add(levelMatrix[0][i][i2-1]/100);
 					}else if(rotationMatrix[0][i][i2]==2){
 						frameMatrix[0][i+1][i2]=1;
 						levelMatrix[0][i+1][i2] = levelMatrix[0][i][i2];
-						startPipesH.Add(new Vector3((float)(i2),(float)(i+1),0));
-						ll.Add(levelMatrix[0][i+1][i2]/100);
+						startPipesH.Add(new Vector3(i2,i+1,0));
+						startTypes.Add(levelMatrix[0][i+1][i2]/100);
 					}else if(rotationMatrix[0][i][i2]==1 && (i2==0 || levelMatrix[0][i][i2]!=levelMatrix[0][i][i2-1])){
 						frameMatrix[0][i][i2+1]=1;
 						levelMatrix[0][i][i2+1] = levelMatrix[0][i][i2];
-						startPipesH.Add(new Vector3((float)(i2+1),(float)(i),0));
-						ll.Add(levelMatrix[0][i][i2+1]/100);
+						startPipesH.Add(new Vector3(i2+1,i,0));
+						startTypes.Add(levelMatrix[0][i][i2+1]/100);
 					}
 					
 				}
@@ -266,8 +266,8 @@ public class FlowEngine : MonoBehaviour {
 		vx = new int[startPipesH.Count];
 		startPipesType = new int[startPipesH.Count];
 		closedSystem = new bool[startPipesH.Count];
-		systems = new int[(int)startCount][][][];
-		smallSystems = new int[(int)startCount][][][];
+		systems = new int[startCount][][][];
+		smallSystems = new int[startCount][][][];
 
 		i=0;
 		foreach(Vector3 pos in startPipesH){
@@ -294,8 +294,8 @@ public class FlowEngine : MonoBehaviour {
 		}
 
 		i = 0;
-		foreach (int plo in ll) {
-			startPipesType[i] = plo;
+		foreach (int type in startTypes) {
+			startPipesType[i] = type;
 			i++;
 		}
 
@@ -683,11 +683,11 @@ public class FlowEngine : MonoBehaviour {
 		if(wh>=0)Debug.Log ("WROMGIN: " + wrongIn[wh]);
 		if(wh>=0){
 			Debug.Log ("LEAK: "+leak[wh].Count);
-			foreach(Vector3 fuff in leak[wh]){
-				Debug.Log ("LEAKER: "+fuff);
+			foreach(Vector3 leaker in leak[wh]){
+				Debug.Log ("LEAKER: "+leaker);
 			}
-			foreach(Vector3 flor in flowers[wh]){
-				Debug.Log ("FLOWER: "+flor);
+			foreach(Vector3 flower in flowers[wh]){
+				Debug.Log ("FLOWER: "+flower);
 			}
 		}
 	}
@@ -710,8 +710,8 @@ public class FlowEngine : MonoBehaviour {
 		bool ss2 = false;
 		bool hit;
 		int az;
-		int ax;
-		int ay;
+		int downZ;
+		int i;
 		int d8;
 
 		for (int a5 = 0; a5 < startCount; a5++) {
@@ -721,14 +721,14 @@ public class FlowEngine : MonoBehaviour {
 					leak [a5].Clear ();
 					c2 = flowers [a5].Count;
 				}
-				for (ay = 0; ay < c2; ay++) {
+				for (i = 0; i < c2; i++) {
 					ss = false;
 					ss2 = false;
-					a = (Vector3)flowers [a5] [ay];
+					a = (Vector3)flowers [a5] [i];
 					az = ((int)a.z == 0) ? 1 : 0;
 
 					if (frameMatrix [(int)a.z] [(int)a.y] [(int)a.x] < 0 || levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100 == 6) {
-						b [va] = new Vector2 ((int)a5, ay + 1);
+						b [va] = new Vector2 (a5, i + 1);
 						va++;
 						continue;
 					}
@@ -744,7 +744,7 @@ public class FlowEngine : MonoBehaviour {
 					if(getFlowInMatrix((int)a.z, (int)a.y, (int)a.x)!=2){
 						if ((rotationMatrix [(int)a.z] [(int)a.y] [(int)a.x] == 2) || (c4 == 1)) {
 							cs = -1;
-							ax = 0;
+							downZ = 0;
 							hit = false;
 							if ((a.y + 1f) < Game2Script.world_height) {
 								cs = getFluidOut ((int)a.z, (int)a.y  + 1, (int)a.x, 0);
@@ -757,7 +757,7 @@ public class FlowEngine : MonoBehaviour {
 									    (levelMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] >= 100)) {
 										if (
 										    (frameMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] <= 0)) {
-											ax = (int)a.z;
+											downZ = (int)a.z;
 											
 										} else {
 											cs = -2;
@@ -801,7 +801,7 @@ public class FlowEngine : MonoBehaviour {
 											(levelMatrix [az] [(int)a.y + 1] [(int)a.x] >= 100)) {
 											if (
 											    (frameMatrix [az] [(int)a.y + 1] [(int)a.x] <= 0)) {
-											 	ax = az;
+											 	downZ = az;
 											} else {
 												cs = -2;
 												 if (
@@ -843,16 +843,16 @@ public class FlowEngine : MonoBehaviour {
 										}
 							}
 						
-							if ((cs >= 0) && frameMatrix [ax] [(int)a.y + 1] [(int)a.x] != 101) {
-								frameMatrix [ax] [(int)a.y + 1] [(int)a.x] = 101;
-								levelMatrix [ax] [(int)a.y + 1] [(int)a.x] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [ax] [(int)a.y + 1] [(int)a.x]) % 100);
-								setFlowInMatrix (ax, (int)a.y + 1, (int)a.x, 0);
-								tmpflo.Add(new Vector3((int)a.x, (int)a.y+1,ax));
-								inoutarraylist [ax] [(int)a.y + 1] [(int)a.x] = a5;
+							if ((cs >= 0) && frameMatrix [downZ] [(int)a.y + 1] [(int)a.x] != 101) {
+								frameMatrix [downZ] [(int)a.y + 1] [(int)a.x] = 101;
+								levelMatrix [downZ] [(int)a.y + 1] [(int)a.x] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [downZ] [(int)a.y + 1] [(int)a.x]) % 100);
+								setFlowInMatrix (downZ, (int)a.y + 1, (int)a.x, 0);
+								tmpflo.Add(new Vector3((int)a.x, (int)a.y+1,downZ));
+								inoutarraylist [downZ] [(int)a.y + 1] [(int)a.x] = a5;
 							} else if (cs == -1) {
 								ss = true;
 							}
-							ax = 0;
+							downZ = 0;
 						}
 					}
 					if(getFlowInMatrix((int)a.z, (int)a.y, (int)a.x)!=1){
@@ -1075,7 +1075,7 @@ public class FlowEngine : MonoBehaviour {
 						
 							if ((cs2 >= 0) && frameMatrix [cs3] [(int)a.y - 1] [(int)a.x] != 101) {
 								frameMatrix [cs3] [(int)a.y - 1] [(int)a.x] = 101;
-								levelMatrix [cs3] [(int)a.y - 1] [(int)a.x] = (int)levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (int)(levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((int)((levelMatrix [cs3] [(int)a.y - 1] [(int)a.x]) % 100));
+								levelMatrix [cs3] [(int)a.y - 1] [(int)a.x] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [cs3] [(int)a.y - 1] [(int)a.x]) % 100);
 								setFlowInMatrix (cs3, (int)a.y - 1, (int)a.x, 2);
 								tmpflo.Add(new Vector3((int)a.x, (int)a.y-1,cs3));
 								inoutarraylist [cs3] [(int)a.y - 1] [(int)a.x] = a5;
@@ -1199,8 +1199,8 @@ public class FlowEngine : MonoBehaviour {
 						}
 					}
 					if (ss2 == false) {
-						b[va].x = (int)a5;
-						b[va].y = ay + 1;
+						b[va].x = a5;
+						b[va].y = i + 1;
 						va++;
 					}
 					
@@ -1255,7 +1255,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 0) || (getFluidOut(az, ay, ax, 0) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay - 1] [ax] == 2) || (getFluidOut(az, ay-1, ax, 2) == 1)) {
-					flowers [inoutarraylist [az] [ay - 1] [ax]].Add (new Vector3((int)ax, (int)ay-1,az));
+					flowers [inoutarraylist [az] [ay - 1] [ax]].Add (new Vector3(ax, ay-1,az));
 				}
 			}
 		}
@@ -1264,7 +1264,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 2) || (getFluidOut(az, ay, ax, 2) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay + 1] [ax] == 0) || (getFluidOut(az, ay+1, ax, 0) == 1)) {
-					flowers [inoutarraylist [az] [ay + 1] [ax]].Add (new Vector3((int)ax,(int)ay+1,az));
+					flowers [inoutarraylist [az] [ay + 1] [ax]].Add (new Vector3(ax,ay+1,az));
 				}
 			}
 		}
@@ -1273,7 +1273,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 1) || (getFluidOut(az, ay, ax, 1) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay] [ax - 1] == 3) || (getFluidOut(az, ay, ax-1, 3) == 1)) {
-					flowers [inoutarraylist [az] [ay] [ax - 1]].Add (new Vector3((int)ax - 1, (int)ay,az));
+					flowers [inoutarraylist [az] [ay] [ax - 1]].Add (new Vector3(ax - 1, ay,az));
 				}
 			}
 		}
@@ -1282,11 +1282,11 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 3) || (getFluidOut(az, ay, ax, 3) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay] [ax + 1] == 1) || (getFluidOut(az, ay, ax+1, 1) == 1)) {
-					flowers [inoutarraylist [az] [ay] [ax + 1]].Add (new Vector3((int)ax + 1, (int)ay,az));
+					flowers [inoutarraylist [az] [ay] [ax + 1]].Add (new Vector3(ax + 1, ay,az));
 				}
 			}
 		}
-		int az1 = ((int)az == 0) ? 1 : 0;
+		int az1 = (az == 0) ? 1 : 0;
 
 		if (
 		    (levelMatrix [az1] [ay - 1] [ax] > 100) && frameMatrix [az1] [ay - 1] [ax] >= 0) {
@@ -1294,7 +1294,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 0) || (getFluidOut(az, ay, ax, 0) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay - 1] [ax] == 2) || (getFluidOut(az1, ay-1, ax, 2) == 1)) {
-					flowers [inoutarraylist [az1] [ay - 1] [ax]].Add (new Vector3((int)ax, (int)ay-1,az1));
+					flowers [inoutarraylist [az1] [ay - 1] [ax]].Add (new Vector3(ax, ay-1,az1));
 				}
 			}
 		}
@@ -1303,7 +1303,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 2) || (getFluidOut(az, ay, ax, 2) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay + 1] [ax] == 0) || (getFluidOut(az1, ay+1, ax, 0) == 1)) {
-					flowers [inoutarraylist [az1] [ay + 1] [ax]].Add (new Vector3((int)ax,(int)ay+1,(int)az1));
+					flowers [inoutarraylist [az1] [ay + 1] [ax]].Add (new Vector3(ax,ay+1,az1));
 				}
 			}
 		}
@@ -1312,7 +1312,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 1) || (getFluidOut(az, ay, ax, 1) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay] [ax - 1] == 3) || (getFluidOut(az1, ay, ax-1, 3) == 1)) {
-					flowers [inoutarraylist [az1] [ay] [ax - 1]].Add (new Vector3((int)ax - 1, (int)ay,(int)az1));
+					flowers [inoutarraylist [az1] [ay] [ax - 1]].Add (new Vector3(ax - 1, ay,az1));
 				}
 			}
 		}
@@ -1321,7 +1321,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 3) || (getFluidOut(az, ay, ax, 3) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay] [ax + 1] == 1)|| (getFluidOut(az1, ay, ax+1, 1) == 1)) {
-					flowers [inoutarraylist [az1] [ay] [ax + 1]].Add (new Vector3((int)ax + 1, (int)ay,(int)az1));
+					flowers [inoutarraylist [az1] [ay] [ax + 1]].Add (new Vector3(ax + 1, ay,az1));
 				}
 			}
 		}
@@ -1379,12 +1379,12 @@ public class FlowEngine : MonoBehaviour {
 		
 		StreamWriter theWriter = File.CreateText (fn);
 		theWriter.WriteLine ("Debug - " + fn);
-		for (int i = 0; i < (int)tomb.GetLength(1); i ++) {
-			for (int j = 0; j < (int)tomb.GetLength(2); j++) {
-				if (j != (int)tomb.GetLength(2) - 1) {					
-					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? (" " + (string)Convert.ToString (tomb [0,i,j])) : (string)Convert.ToString (tomb [0,i,j])) + ",";
+		for (int i = 0; i < tomb.GetLength(1); i ++) {
+			for (int j = 0; j < tomb.GetLength(2); j++) {
+				if (j != tomb.GetLength(2) - 1) {					
+					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? (" " + Convert.ToString (tomb [0,i,j])) : Convert.ToString (tomb [0,i,j])) + ",";
 				} else {
-					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? (" " + (string)Convert.ToString (tomb [0,i,j])) : (string)Convert.ToString (tomb [0,i,j]));
+					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? (" " + Convert.ToString (tomb [0,i,j])) : Convert.ToString (tomb [0,i,j]));
 				}
 			}
 			theWriter.WriteLine (line);
@@ -1397,12 +1397,12 @@ public class FlowEngine : MonoBehaviour {
 		int[,,] tomb = new int[2,102,102];
 		StreamWriter theWriter = File.CreateText (fn);
 		theWriter.WriteLine ("Debug - " + fn);
-		for (int i = 0; i < (int)tomb.GetLength(1); i ++) {
-			for (int j = 0; j < (int)tomb.GetLength(2); j++) {
-				if (j != (int)tomb.GetLength(2) - 1) {					
-					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + (string)Convert.ToString (tomb [0,i,j])) : (string)Convert.ToString (tomb [0,i,j])) + ",";
+		for (int i = 0; i < tomb.GetLength(1); i ++) {
+			for (int j = 0; j < tomb.GetLength(2); j++) {
+				if (j != tomb.GetLength(2) - 1) {					
+					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + Convert.ToString (tomb [0,i,j])) : Convert.ToString (tomb [0,i,j])) + ",";
 				} else {
-					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + (string)Convert.ToString (tomb [0,i,j])) : (string)Convert.ToString (tomb [0,i,j]));
+					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + Convert.ToString (tomb [0,i,j])) : Convert.ToString (tomb [0,i,j]));
 				}
 			}
 			theWriter.WriteLine (line);
@@ -1415,12 +1415,12 @@ public class FlowEngine : MonoBehaviour {
 		int[,,] tomb = new int[2,102,102];
 		StreamWriter theWriter = File.CreateText (fn);
 		theWriter.WriteLine ("Debug - " + fn);
-		for (int i = 0; i < (int)tomb.GetLength(1); i ++) {
-			for (int j = 0; j < (int)tomb.GetLength(2); j++) {
-				if (j != (int)tomb.GetLength(2) - 1) {					
-					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + (string)Convert.ToString (tomb [0,i,j])) : (string)Convert.ToString (tomb [0,i,j])) + ",";
+		for (int i = 0; i < tomb.GetLength(1); i ++) {
+			for (int j = 0; j < tomb.GetLength(2); j++) {
+				if (j != tomb.GetLength(2) - 1) {					
+					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + Convert.ToString (tomb [0,i,j])) : Convert.ToString (tomb [0,i,j])) + ",";
 				} else {
-					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + (string)Convert.ToString (tomb [0,i,j])) : (string)Convert.ToString (tomb [0,i,j]));
+					line = line + ((tomb [0,i,j] < 10 && tomb [0,i,j] >= 0) ? ("  " + Convert.ToString (tomb [0,i,j])) : Convert.ToString (tomb [0,i,j]));
 				}
 			}
 			theWriter.WriteLine (line);
