@@ -470,7 +470,7 @@ public class FlowEngineC1 : FlowEngine {
         for (int i = 0; i < startCount; i++) {
             toSkip = false;
             foreach (Vector3 v in skipSyss) {
-                if ((int)(v.x) == (int)((Vector3)startPipes[i]).x && (int)(v.y) == (int)((Vector3)startPipes[i]).y) {
+                if ((int)(v.x) == (int)startPipes[i].x && (int)(v.y) == (int)startPipes[i].y) {
                     toSkip = true;
                     closedSystem[i] = closedSystem[(int)v.z];
                 }
@@ -480,7 +480,7 @@ public class FlowEngineC1 : FlowEngine {
             reachEnd = false;
 
             if (!toSkip) {
-                RunFrom(((int)((Vector3)startPipes[i]).z), 3 * (int)((Vector3)startPipes[i]).y + 1, 3 * (int)((Vector3)startPipes[i]).x + 1, i, smallSystems[i], systems[i], 2, true);
+                RunFrom((int)startPipes[i].z, 3 * (int)startPipes[i].y + 1, 3 * (int)startPipes[i].x + 1, i, smallSystems[i], systems[i], 2, true);
                 pIr++;
 
                 if (closed && reachEnd) {
@@ -564,47 +564,47 @@ public class FlowEngineC1 : FlowEngine {
             closed = false;
 
             if (from == flowInMatrix[a1][a2 / 3][a3 / 3] || from == flowInMatrix[b][a2 / 3][a3 / 3]) {
-                int xs = ((int)(a2 / 3)) * 3;
-                int ys = ((int)(a3 / 3)) * 3;
+                int top = a2 / 3 * 3;
+                int left = a3 / 3 * 3;
 
-                if (tombFluid[a1][xs][ys + 1] > 0 && tombFluid[a1][xs][ys + 1] < 100) {
-                    tombFluid[a1][xs][ys + 1] += 100;
+                if (tombFluid[a1][top][left + 1] > 0 && tombFluid[a1][top][left + 1] < 100) {
+                    tombFluid[a1][top][left + 1] += 100;
                 }
 
-                if (tombFluid[a1][xs][ys + 1] > 0 && ((tombFluid[a1][xs][ys + 1]) % 50) != startPipesType[sys]) {
-                    tombFluid[a1][xs][ys + 1] *= -1;
+                if (tombFluid[a1][top][left + 1] > 0 && ((tombFluid[a1][top][left + 1]) % 50) != startPipesType[sys]) {
+                    tombFluid[a1][top][left + 1] *= -1;
                 }
 
-                if (tombFluid[a1][xs + 1][ys + 1] > 0 && tombFluid[a1][xs + 1][ys + 1] < 100) {
-                    tombFluid[a1][xs + 1][ys + 1] += 100;
+                if (tombFluid[a1][top + 1][left + 1] > 0 && tombFluid[a1][top + 1][left + 1] < 100) {
+                    tombFluid[a1][top + 1][left + 1] += 100;
                 }
 
-                if (tombFluid[a1][xs + 1][ys + 1] > 0 && ((tombFluid[a1][xs + 1][ys + 1]) % 50) != startPipesType[sys]) {
-                    tombFluid[a1][xs + 1][ys + 1] *= -1;
+                if (tombFluid[a1][top + 1][left + 1] > 0 && ((tombFluid[a1][top + 1][left + 1]) % 50) != startPipesType[sys]) {
+                    tombFluid[a1][top + 1][left + 1] *= -1;
                 }
 
-                if (tombFluid[a1][xs + 2][ys + 1] > 0 && tombFluid[a1][xs + 2][ys + 1] < 100) {
-                    tombFluid[a1][xs + 2][ys + 1] += 100;
+                if (tombFluid[a1][top + 2][left + 1] > 0 && tombFluid[a1][top + 2][left + 1] < 100) {
+                    tombFluid[a1][top + 2][left + 1] += 100;
                 }
 
-                if (tombFluid[a1][xs + 2][ys + 1] > 0 && ((tombFluid[a1][xs + 2][ys + 1]) % 50) != startPipesType[sys]) {
-                    tombFluid[a1][xs + 2][ys + 1] *= -1;
+                if (tombFluid[a1][top + 2][left + 1] > 0 && ((tombFluid[a1][top + 2][left + 1]) % 50) != startPipesType[sys]) {
+                    tombFluid[a1][top + 2][left + 1] *= -1;
                 }
 
-                if (tombFluid[a1][xs + 1][ys] > 0 && tombFluid[a1][xs + 1][ys] < 100) {
-                    tombFluid[a1][xs + 1][ys] += 100;
+                if (tombFluid[a1][top + 1][left] > 0 && tombFluid[a1][top + 1][left] < 100) {
+                    tombFluid[a1][top + 1][left] += 100;
                 }
 
-                if (tombFluid[a1][xs + 1][ys] > 0 && ((tombFluid[a1][xs + 1][ys]) % 50) != startPipesType[sys]) {
-                    tombFluid[a1][xs + 1][ys] *= -1;
+                if (tombFluid[a1][top + 1][left] > 0 && ((tombFluid[a1][top + 1][left]) % 50) != startPipesType[sys]) {
+                    tombFluid[a1][top + 1][left] *= -1;
                 }
 
-                if (tombFluid[a1][xs + 1][ys + 2] > 0 && tombFluid[a1][xs + 1][ys + 2] < 100) {
-                    tombFluid[a1][xs + 1][ys + 2] += 100;
+                if (tombFluid[a1][top + 1][left + 2] > 0 && tombFluid[a1][top + 1][left + 2] < 100) {
+                    tombFluid[a1][top + 1][left + 2] += 100;
                 }
 
-                if (tombFluid[a1][xs + 1][ys + 2] > 0 && ((tombFluid[a1][xs + 1][ys + 2]) % 50) != startPipesType[sys]) {
-                    tombFluid[a1][xs + 1][ys + 2] *= -1;
+                if (tombFluid[a1][top + 1][left + 2] > 0 && ((tombFluid[a1][top + 1][left + 2]) % 50) != startPipesType[sys]) {
+                    tombFluid[a1][top + 1][left + 2] *= -1;
                 }
 
                 
@@ -612,47 +612,47 @@ public class FlowEngineC1 : FlowEngine {
 
             if (small) {
                 if (from == flowInMatrix[a1][a2 / 3][a3 / 3] || from == flowInMatrix[b][a2 / 3][a3 / 3]) {
-                    int xs = ((int)(a2 / 3)) * 3;
-                    int ys = ((int)(a3 / 3)) * 3;
+                    int top = a2 / 3 * 3;
+                    int left = a3 / 3 * 3;
 
-                    if (tombFluidSmall[a1][xs][ys + 1] > 0 && tombFluidSmall[a1][xs][ys + 1] < 100) {
-                        tombFluidSmall[a1][xs][ys + 1] += 100;
+                    if (tombFluidSmall[a1][top][left + 1] > 0 && tombFluidSmall[a1][top][left + 1] < 100) {
+                        tombFluidSmall[a1][top][left + 1] += 100;
                     }
 
-                    if (tombFluidSmall[a1][xs][ys + 1] > 0 && ((tombFluidSmall[a1][xs][ys + 1]) % 50) != startPipesType[sys]) {
-                        tombFluidSmall[a1][xs][ys + 1] *= -1;
+                    if (tombFluidSmall[a1][top][left + 1] > 0 && ((tombFluidSmall[a1][top][left + 1]) % 50) != startPipesType[sys]) {
+                        tombFluidSmall[a1][top][left + 1] *= -1;
                     }
 
-                    if (tombFluidSmall[a1][xs + 1][ys + 1] > 0 && tombFluidSmall[a1][xs + 1][ys + 1] < 100) {
-                        tombFluidSmall[a1][xs + 1][ys + 1] += 100;
+                    if (tombFluidSmall[a1][top + 1][left + 1] > 0 && tombFluidSmall[a1][top + 1][left + 1] < 100) {
+                        tombFluidSmall[a1][top + 1][left + 1] += 100;
                     }
 
-                    if (tombFluidSmall[a1][xs + 1][ys + 1] > 0 && ((tombFluidSmall[a1][xs + 1][ys + 1]) % 50) != startPipesType[sys]) {
-                        tombFluidSmall[a1][xs + 1][ys + 1] *= -1;
+                    if (tombFluidSmall[a1][top + 1][left + 1] > 0 && ((tombFluidSmall[a1][top + 1][left + 1]) % 50) != startPipesType[sys]) {
+                        tombFluidSmall[a1][top + 1][left + 1] *= -1;
                     }
 
-                    if (tombFluidSmall[a1][xs + 2][ys + 1] > 0 && tombFluidSmall[a1][xs + 2][ys + 1] < 100) {
-                        tombFluidSmall[a1][xs + 2][ys + 1] += 100;
+                    if (tombFluidSmall[a1][top + 2][left + 1] > 0 && tombFluidSmall[a1][top + 2][left + 1] < 100) {
+                        tombFluidSmall[a1][top + 2][left + 1] += 100;
                     }
 
-                    if (tombFluidSmall[a1][xs + 2][ys + 1] > 0 && ((tombFluidSmall[a1][xs + 2][ys + 1]) % 50) != startPipesType[sys]) {
-                        tombFluidSmall[a1][xs + 2][ys + 1] *= -1;
+                    if (tombFluidSmall[a1][top + 2][left + 1] > 0 && ((tombFluidSmall[a1][top + 2][left + 1]) % 50) != startPipesType[sys]) {
+                        tombFluidSmall[a1][top + 2][left + 1] *= -1;
                     }
 
-                    if (tombFluidSmall[a1][xs + 1][ys] > 0 && tombFluidSmall[a1][xs + 1][ys] < 100) {
-                        tombFluidSmall[a1][xs + 1][ys] += 100;
+                    if (tombFluidSmall[a1][top + 1][left] > 0 && tombFluidSmall[a1][top + 1][left] < 100) {
+                        tombFluidSmall[a1][top + 1][left] += 100;
                     }
 
-                    if (tombFluidSmall[a1][xs + 1][ys] > 0 && ((tombFluidSmall[a1][xs + 1][ys]) % 50) != startPipesType[sys]) {
-                        tombFluidSmall[a1][xs + 1][ys] *= -1;
+                    if (tombFluidSmall[a1][top + 1][left] > 0 && ((tombFluidSmall[a1][top + 1][left]) % 50) != startPipesType[sys]) {
+                        tombFluidSmall[a1][top + 1][left] *= -1;
                     }
 
-                    if (tombFluidSmall[a1][xs + 1][ys + 2] > 0 && tombFluidSmall[a1][xs + 1][ys + 2] < 100) {
-                        tombFluidSmall[a1][xs + 1][ys + 2] += 100;
+                    if (tombFluidSmall[a1][top + 1][left + 2] > 0 && tombFluidSmall[a1][top + 1][left + 2] < 100) {
+                        tombFluidSmall[a1][top + 1][left + 2] += 100;
                     }
 
-                    if (tombFluidSmall[a1][xs + 1][ys + 2] > 0 && ((tombFluidSmall[a1][xs + 1][ys + 2]) % 50) != startPipesType[sys]) {
-                        tombFluidSmall[a1][xs + 1][ys + 2] *= -1;
+                    if (tombFluidSmall[a1][top + 1][left + 2] > 0 && ((tombFluidSmall[a1][top + 1][left + 2]) % 50) != startPipesType[sys]) {
+                        tombFluidSmall[a1][top + 1][left + 2] *= -1;
                     }
                    
                 }

@@ -6,7 +6,7 @@ public class FlowEngineC2 : FlowEngine
     private static bool closed = false;
     private static bool outflowed = false;
     private static bool reachEnd = false;
-    Vector3 kkk;
+    Vector3 outflowPos;
     ArrayList skipSyss = new ArrayList();
     private float MyAbs(float f)
     {
@@ -113,7 +113,7 @@ public class FlowEngineC2 : FlowEngine
     {
 
 
-        ArrayList saux = new ArrayList();
+        ArrayList startTypes = new ArrayList();
 
         for (int i = 0; i < Game2Script.world_height; i++)
         {
@@ -126,28 +126,28 @@ public class FlowEngineC2 : FlowEngine
                         frameMatrix[0][i - 1][j] = 1;
                         levelMatrix[0][i - 1][j] = levelMatrix[0][i][j];
                         startPipesH.Add(new Vector3(j, i - 1, 0));
-                        saux.Add(levelMatrix[0][i - 1][j] / 100);
+                        startTypes.Add(levelMatrix[0][i - 1][j] / 100);
                     }
                     else if (rotationMatrix[0][i][j] == 3)
                     {
                         frameMatrix[0][i][j - 1] = 1;
                         levelMatrix[0][i][j - 1] = levelMatrix[0][i][j];
                         startPipesH.Add(new Vector3(j - 1, i, 0));
-                        saux.Add(levelMatrix[0][i][j - 1] / 100);
+                        startTypes.Add(levelMatrix[0][i][j - 1] / 100);
                     }
                     else if (rotationMatrix[0][i][j] == 2)
                     {
                         frameMatrix[0][i + 1][j] = 1;
                         levelMatrix[0][i + 1][j] = levelMatrix[0][i][j];
                         startPipesH.Add(new Vector3(j, i + 1, 0));
-                        saux.Add(levelMatrix[0][i + 1][j] / 100);
+                        startTypes.Add(levelMatrix[0][i + 1][j] / 100);
                     }
                     else if (rotationMatrix[0][i][j] == 1 && (j == 0 || levelMatrix[0][i][j]!=levelMatrix[0][i][j-1]))
                     {
                         frameMatrix[0][i][j + 1] = 1;
                         levelMatrix[0][i][j + 1] = levelMatrix[0][i][j];
                         startPipesH.Add(new Vector3(j + 1, i, 0));
-                        saux.Add(levelMatrix[0][i][j + 1] / 100);
+                        startTypes.Add(levelMatrix[0][i][j + 1] / 100);
                     }
                 }
             }
@@ -197,7 +197,7 @@ public class FlowEngineC2 : FlowEngine
             ii++;
         }
         ii = 0;
-        foreach (int v in saux)
+        foreach (int v in startTypes)
         {
             startPipesType[ii] = v;
             Debug.Log("start: " + startPipesType[ii]);
@@ -485,10 +485,10 @@ public class FlowEngineC2 : FlowEngine
         }
 
     }
-    public bool RunGameEngine(ref Vector3 kk)
+    public bool RunGameEngine(ref Vector3 outflowAt)
     {
         int g = 0;
-        bool gamE = false;
+        bool anyOutflow = false;
         if (skipSyss.Count != 0) skipSyss.Clear();
 
         bool skip = false;
@@ -516,14 +516,14 @@ public class FlowEngineC2 : FlowEngine
                 else closedSystem[sys] = false;
                 if (outflowed)
                 {
-                    kk = kkk;
-                    gamE = true;
+                    outflowAt = outflowPos;
+                    anyOutflow = true;
                 }
             }
         }
 
        
-        return gamE;
+        return anyOutflow;
     }
 
     public void RunFrom(int a1, int a2, int a3, int sys, int[][][] tombFluidSmall, int[][][] tombFluid, int from, bool small)
@@ -595,46 +595,46 @@ public class FlowEngineC2 : FlowEngine
             closed = false;
             if (from == flowInMatrix[a1][a2 / 3][a3 / 3] || from == flowInMatrix[other][a2/3][a3/3])
             {
-                int baux = (int)(a2 / 3) * 3;
-                int caux = (int)(a3 / 3) * 3;
-                if (tombFluid[a1][baux][caux+ 1] > 0 && tombFluid[a1][baux][caux + 1] < 100) tombFluid[a1][baux][caux+ 1] += 100;
-                if (tombFluid[a1][baux][caux + 1] > 0 && tombFluid[a1][baux][caux + 1] % 50 != startPipesType[sys]) tombFluid[a1][baux][caux+ 1] *= -1;
+                int top = a2 / 3 * 3;
+                int left = a3 / 3 * 3;
+                if (tombFluid[a1][top][left+ 1] > 0 && tombFluid[a1][top][left + 1] < 100) tombFluid[a1][top][left+ 1] += 100;
+                if (tombFluid[a1][top][left + 1] > 0 && tombFluid[a1][top][left + 1] % 50 != startPipesType[sys]) tombFluid[a1][top][left+ 1] *= -1;
 
-                if (tombFluid[a1][baux + 1][caux+ 1] > 0 && tombFluid[a1][baux + 1][caux + 1] < 100) tombFluid[a1][baux + 1][caux+ 1] += 100;
-                if (tombFluid[a1][baux + 1][caux + 1] > 0 && tombFluid[a1][baux + 1][caux + 1] % 50 != startPipesType[sys]) tombFluid[a1][baux + 1][caux + 1] *= -1;
+                if (tombFluid[a1][top + 1][left+ 1] > 0 && tombFluid[a1][top + 1][left + 1] < 100) tombFluid[a1][top + 1][left+ 1] += 100;
+                if (tombFluid[a1][top + 1][left + 1] > 0 && tombFluid[a1][top + 1][left + 1] % 50 != startPipesType[sys]) tombFluid[a1][top + 1][left + 1] *= -1;
 
-                if (tombFluid[a1][baux + 2][caux + 1] > 0 && tombFluid[a1][baux + 2][caux + 1] < 100) tombFluid[a1][baux + 2][caux + 1] += 100;
-                if (tombFluid[a1][baux + 2][caux + 1] > 0 && tombFluid[a1][baux + 2][caux + 1] % 50 != startPipesType[sys]) tombFluid[a1][baux + 2][caux + 1] *= -1;
+                if (tombFluid[a1][top + 2][left + 1] > 0 && tombFluid[a1][top + 2][left + 1] < 100) tombFluid[a1][top + 2][left + 1] += 100;
+                if (tombFluid[a1][top + 2][left + 1] > 0 && tombFluid[a1][top + 2][left + 1] % 50 != startPipesType[sys]) tombFluid[a1][top + 2][left + 1] *= -1;
 
 
-                if (tombFluid[a1][baux + 1][caux] > 0 && tombFluid[a1][baux + 1][caux] < 100) tombFluid[a1][baux + 1][caux] += 100;
-                if (tombFluid[a1][baux + 1][caux] > 0 && tombFluid[a1][baux + 1][caux] % 50 != startPipesType[sys]) tombFluid[a1][baux + 1][caux] *= -1;
+                if (tombFluid[a1][top + 1][left] > 0 && tombFluid[a1][top + 1][left] < 100) tombFluid[a1][top + 1][left] += 100;
+                if (tombFluid[a1][top + 1][left] > 0 && tombFluid[a1][top + 1][left] % 50 != startPipesType[sys]) tombFluid[a1][top + 1][left] *= -1;
 
-                if (tombFluid[a1][baux + 1][caux + 2] > 0 && tombFluid[a1][baux + 1][caux + 2] < 100) tombFluid[a1][baux + 1][caux + 2] += 100;
-                if (tombFluid[a1][baux + 1][caux + 2] > 0 && tombFluid[a1][baux + 1][caux + 2] % 50 != startPipesType[sys]) tombFluid[a1][baux + 1][caux + 2] *= -1;
+                if (tombFluid[a1][top + 1][left + 2] > 0 && tombFluid[a1][top + 1][left + 2] < 100) tombFluid[a1][top + 1][left + 2] += 100;
+                if (tombFluid[a1][top + 1][left + 2] > 0 && tombFluid[a1][top + 1][left + 2] % 50 != startPipesType[sys]) tombFluid[a1][top + 1][left + 2] *= -1;
 
             }
             if (small)
             {
                 if (from == flowInMatrix[a1][a2 / 3][a3 / 3] || from == flowInMatrix[other][a2 / 3][a3 / 3])
                 {
-                    int baux = (int)(a2 / 3) * 3;
-                    int caux = (int)(a3 / 3) * 3;
-                    if (tombFluidSmall[a1][baux][caux + 1] > 0 && tombFluidSmall[a1][baux][caux + 1] < 100) tombFluidSmall[a1][baux][caux + 1] += 100;
-                    if (tombFluidSmall[a1][baux][caux + 1] > 0 && tombFluidSmall[a1][baux][caux + 1] % 50 != startPipesType[sys]) tombFluidSmall[a1][baux][caux + 1] *= -1;
+                    int top = a2 / 3 * 3;
+                    int left = a3 / 3 * 3;
+                    if (tombFluidSmall[a1][top][left + 1] > 0 && tombFluidSmall[a1][top][left + 1] < 100) tombFluidSmall[a1][top][left + 1] += 100;
+                    if (tombFluidSmall[a1][top][left + 1] > 0 && tombFluidSmall[a1][top][left + 1] % 50 != startPipesType[sys]) tombFluidSmall[a1][top][left + 1] *= -1;
 
-                    if (tombFluidSmall[a1][baux + 1][caux + 1] > 0 && tombFluidSmall[a1][baux + 1][caux + 1] < 100) tombFluidSmall[a1][baux + 1][caux + 1] += 100;
-                    if (tombFluidSmall[a1][baux + 1][caux + 1] > 0 && tombFluidSmall[a1][baux + 1][caux + 1] % 50 != startPipesType[sys]) tombFluidSmall[a1][baux + 1][caux + 1] *= -1;
+                    if (tombFluidSmall[a1][top + 1][left + 1] > 0 && tombFluidSmall[a1][top + 1][left + 1] < 100) tombFluidSmall[a1][top + 1][left + 1] += 100;
+                    if (tombFluidSmall[a1][top + 1][left + 1] > 0 && tombFluidSmall[a1][top + 1][left + 1] % 50 != startPipesType[sys]) tombFluidSmall[a1][top + 1][left + 1] *= -1;
 
-                    if (tombFluidSmall[a1][baux + 2][caux + 1] > 0 && tombFluidSmall[a1][baux + 2][caux + 1] < 100) tombFluidSmall[a1][baux + 2][caux + 1] += 100;
-                    if (tombFluidSmall[a1][baux + 2][caux + 1] > 0 && tombFluidSmall[a1][baux + 2][caux + 1] % 50 != startPipesType[sys]) tombFluidSmall[a1][baux + 2][caux + 1] *= -1;
+                    if (tombFluidSmall[a1][top + 2][left + 1] > 0 && tombFluidSmall[a1][top + 2][left + 1] < 100) tombFluidSmall[a1][top + 2][left + 1] += 100;
+                    if (tombFluidSmall[a1][top + 2][left + 1] > 0 && tombFluidSmall[a1][top + 2][left + 1] % 50 != startPipesType[sys]) tombFluidSmall[a1][top + 2][left + 1] *= -1;
 
 
-                    if (tombFluidSmall[a1][baux + 1][caux] > 0 && tombFluidSmall[a1][baux + 1][caux] < 100) tombFluidSmall[a1][baux + 1][caux] += 100;
-                    if (tombFluidSmall[a1][baux + 1][caux] > 0 && tombFluidSmall[a1][baux + 1][caux] % 50 != startPipesType[sys]) tombFluidSmall[a1][baux + 1][caux] *= -1;
+                    if (tombFluidSmall[a1][top + 1][left] > 0 && tombFluidSmall[a1][top + 1][left] < 100) tombFluidSmall[a1][top + 1][left] += 100;
+                    if (tombFluidSmall[a1][top + 1][left] > 0 && tombFluidSmall[a1][top + 1][left] % 50 != startPipesType[sys]) tombFluidSmall[a1][top + 1][left] *= -1;
 
-                    if (tombFluidSmall[a1][baux + 1][caux + 2] > 0 && tombFluidSmall[a1][baux + 1][caux + 2] < 100) tombFluidSmall[a1][baux + 1][caux + 2] += 100;
-                    if (tombFluidSmall[a1][baux + 1][caux + 2] > 0 && tombFluidSmall[a1][baux + 1][caux + 2] % 50 != startPipesType[sys]) tombFluidSmall[a1][baux + 1][caux + 2] *= -1;
+                    if (tombFluidSmall[a1][top + 1][left + 2] > 0 && tombFluidSmall[a1][top + 1][left + 2] < 100) tombFluidSmall[a1][top + 1][left + 2] += 100;
+                    if (tombFluidSmall[a1][top + 1][left + 2] > 0 && tombFluidSmall[a1][top + 1][left + 2] % 50 != startPipesType[sys]) tombFluidSmall[a1][top + 1][left + 2] *= -1;
                 }
 
             }
@@ -696,7 +696,7 @@ public class FlowEngineC2 : FlowEngine
                 else if (tombFluid[a1][a2][a3 + 1] == -4 && tombFluid[other][a2][a3 + 1] < 100)
                 {
                     outflowed = true;
-                    kkk = new Vector3(a1, a2 / 3, a3 / 3);
+                    outflowPos = new Vector3(a1, a2 / 3, a3 / 3);
                     closed = false;
                 }
             }
@@ -755,7 +755,7 @@ public class FlowEngineC2 : FlowEngine
                 {
                     closed = false;
                     outflowed = true;
-                    kkk = new Vector3(a1, a2 / 3, a3 / 3);
+                    outflowPos = new Vector3(a1, a2 / 3, a3 / 3);
                 }
 
             }
@@ -837,7 +837,7 @@ public class FlowEngineC2 : FlowEngine
                 else if (tombFluid[a1][a2 + 1][a3] == -3 && tombFluid[other][a2 + 1][a3] < 100)
                 {
                     outflowed = true;
-                    kkk = new Vector3(a1, a2 / 3, a3 / 3);
+                    outflowPos = new Vector3(a1, a2 / 3, a3 / 3);
 
                     closed = false;
                 }
@@ -935,7 +935,7 @@ public class FlowEngineC2 : FlowEngine
                 else if (tombFluid[a1][a2 - 1][a3] == -1 && tombFluid[other][a2 - 1][a3] < 100)
                 {
                     outflowed = true;
-                    kkk = new Vector3(a1, a2 / 3, a3 / 3);
+                    outflowPos = new Vector3(a1, a2 / 3, a3 / 3);
 
                     closed = false;
                 }
