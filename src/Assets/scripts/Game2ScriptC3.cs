@@ -29,7 +29,7 @@ public class Game2ScriptC3 : Game2Script {
   private static Vector2 posi;
   private static Vector2 lastposi;
   private static Vector2 savedposi;
-  private int roo;
+  private int plminTimer;
   private bool plmin;
   private bool tut_level2_5;
   private bool endSaved;
@@ -79,17 +79,17 @@ public class Game2ScriptC3 : Game2Script {
     pipeMatrixMaterial = new Material[2][][];
     pipeMatrixMaterial[0] = new Material[world_height][];
     pipeMatrixMaterial[1] = new Material[world_height][];
-    for (int x = 0; x < world_height; x++) {
-      pipeMatrixMaterial[0][x] = new Material[world_width];
-      pipeMatrixMaterial[1][x] = new Material[world_width];
+    for (int y = 0; y < world_height; y++) {
+      pipeMatrixMaterial[0][y] = new Material[world_width];
+      pipeMatrixMaterial[1][y] = new Material[world_width];
     }
-    for (int x = 0; x < world_height; x++) {
-      for (int y = 0; y < world_width; y++) {
-        if (flowe.getPipeMatrix(0, x, y) != null) {
-          pipeMatrixMaterial[0][x][y] = flowe.getPipeMatrix(0, x, y).renderer.material;
+    for (int y = 0; y < world_height; y++) {
+      for (int x = 0; x < world_width; x++) {
+        if (flowe.getPipeMatrix(0, y, x) != null) {
+          pipeMatrixMaterial[0][y][x] = flowe.getPipeMatrix(0, y, x).renderer.material;
         }
-        if (flowe.getPipeMatrix(1, x, y) != null) {
-          pipeMatrixMaterial[1][x][y] = flowe.getPipeMatrix(1, x, y).renderer.material;
+        if (flowe.getPipeMatrix(1, y, x) != null) {
+          pipeMatrixMaterial[1][y][x] = flowe.getPipeMatrix(1, y, x).renderer.material;
         }
       }
     }
@@ -141,20 +141,20 @@ public class Game2ScriptC3 : Game2Script {
     challenge3 = new int[flowe.getPosCount()];
     int x2, y2;
     int random;
-    int time = 0;
+    int tries = 0;
     for (int i = 0; i < flowe.getPosCount(); i++) {
-      x2 = flowe.getPosY(i);
-      y2 = flowe.getPosX(i);
-      if (challenge3[i] == 0 && flowe.levelMatrix[0][x2][y2] % 100 != 11 &&
-          flowe.levelMatrix[0][x2][y2] % 100 != 6 &&
-          flowe.levelMatrix[0][x2][y2] % 100 != 1) {
+      y2 = flowe.getPosY(i);
+      x2 = flowe.getPosX(i);
+      if (challenge3[i] == 0 && flowe.levelMatrix[0][y2][x2] % 100 != 11 &&
+          flowe.levelMatrix[0][y2][x2] % 100 != 6 &&
+          flowe.levelMatrix[0][y2][x2] % 100 != 1) {
         random = Random.Range(0, flowe.getPosCount());
         while ((challenge3[random] != 0 ||
             flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 11 ||
             flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 6 ||
-            flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 1) && time < 50) {
+            flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 1) && tries < 50) {
           random = Random.Range(0, flowe.getPosCount());
-          time++;
+          tries++;
         }
         challenge3[i] = random;
       }
@@ -422,15 +422,15 @@ public class Game2ScriptC3 : Game2Script {
       if (points > 3000) {
         points = 1000;
       }
-      if (roo > 0) {
-        roo--;
+      if (plminTimer > 0) {
+        plminTimer--;
       } else {
         if (Random.Range(0, 10) < 5) {
           plmin = true;
         } else {
           plmin = false;
         }
-        roo = Random.Range(5, 10)*10;
+        plminTimer = Random.Range(5, 10)*10;
       }
       
       if (Input.GetMouseButton(0)) {
@@ -476,7 +476,7 @@ public class Game2ScriptC3 : Game2Script {
             if (savedposi.y - 0.3f < mcamera.transform.position.y) {
               if (savedposi.y + 0.3f > mcamera.transform.position.y) {
                 Ray ray = mcamera.camera.ScreenPointToRay(Input.mousePosition);
-                RaycastHit hit = new RaycastHit();
+                RaycastHit hit;
                 if (Physics.Raycast(ray, out hit, 100)) {
                   int xz = 0;
                   int yz = 0;
@@ -530,9 +530,9 @@ public class Game2ScriptC3 : Game2Script {
                       int rand = (int)Random.Range(flowe.getPosCount() * 0.15f, flowe.getPosCount()* 0.2f);
                       for (int i = 0; i < rand; i++) {
                         int rand2 = Random.Range(0, flowe.getPosCount());
-                        bool aa = true;
-                        bool bb = false;
-                        while (aa) {
+                        bool searching = true;
+                        bool passedTapped = false;
+                        while (searching) {
                           if (flowe.levelMatrix[0][flowe.getPosY(rand2)][flowe.getPosX(rand2)] % 100 != 0 &&
                               flowe.levelMatrix[0][flowe.getPosY(rand2)][flowe.getPosX(rand2)] % 100 != 6 &&
                               flowe.levelMatrix[0][flowe.getPosY(rand2)][flowe.getPosX(rand2)] % 100 != 4 &&
@@ -546,18 +546,18 @@ public class Game2ScriptC3 : Game2Script {
                               flowe.getPipeMatrix(0, y, x2).renderer.material.SetTexture("_ketto", null);
                               flowe.getPipeMatrix(0, y, x2).transform.rotation = Quaternion.Euler(FlowEngine.rotationMatrix[0][y][x2] * -90 - 180, 90, 270);
                               flowe.setFrameMatrix(0, y, x2, -1);
-                              aa = false;
+                              searching = false;
                             }
                           }
                           rand2++;
                           if (rand2 >= flowe.getPosCount()) {
                             rand2 = 0;
                           }
-                          if (flowe.getPosY(rand2) == yz && flowe.getPosX(rand2) == xz && !bb) {
-                            bb = true;
+                          if (flowe.getPosY(rand2) == yz && flowe.getPosX(rand2) == xz && !passedTapped) {
+                            passedTapped = true;
                           } else if (flowe.getPosY(rand2) == yz && flowe.getPosX(rand2) == xz) {
-                            if (bb) {
-                              aa = false;
+                            if (passedTapped) {
+                              searching = false;
                             }
                           }
                         }
@@ -658,7 +658,7 @@ public class Game2ScriptC3 : Game2Script {
           bool sw = false;
           int pipeChar = (flowe.levelMatrix[z][x][y] - (flowe.levelMatrix[z][x][y] % 100))/100;
           int newFluids = -2;
-          if (((int)(flowe.levelMatrix[z][x][y] % 100)) != 0) {
+          if (flowe.levelMatrix[z][x][y] % 100 != 0) {
             Vector3 startPoint;
             for (int i2 = 0; i2 < flowe.startCount; i2++) {
               startPoint = new Vector3(flowe.startPipes[i2].x,
@@ -683,7 +683,7 @@ public class Game2ScriptC3 : Game2Script {
             }
           }
           if (newFluids >= 0) {
-            flowe.levelMatrix[z][x][y] = newFluids * 100 + (int)(flowe.levelMatrix[z][x][y] % 100);
+            flowe.levelMatrix[z][x][y] = newFluids * 100 + flowe.levelMatrix[z][x][y] % 100;
           }
 
           num = 0;

@@ -457,7 +457,6 @@ public class FlowEngineC3 : FlowEngine
 
 	public void RunGameEngine()
 	{
-		int runCount = 0;
 		if (skipSyss.Count != 0)
 		{
 			skipSyss.Clear();
@@ -479,7 +478,6 @@ public class FlowEngineC3 : FlowEngine
 			if (!skip)
 			{
 				RunFrom((int)startPipes[i].z, (int)startPipes[i].y * 3 + 1, (int)startPipes[i].x * 3 + 1, i, smallSystems[i], systems[i], 2, small: true);
-				runCount++;
 				if (closed && reachEnd)
 				{
 					closedSystem[i] = true;
