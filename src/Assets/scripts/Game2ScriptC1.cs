@@ -445,7 +445,7 @@ public class Game2ScriptC1 : Game2Script {
 						if(savedposi.y - 0.3f < mcamera.transform.position.y){
 							if(savedposi.y + 0.3f > mcamera.transform.position.y){
 								Ray ray =  mcamera.camera.ScreenPointToRay(Input.mousePosition);
-								RaycastHit hit = new RaycastHit();
+								RaycastHit hit;
 								if(gui_time2 > 0) {
 									if(Physics.Raycast(ray, out hit, 100)) {
 										int x = 0;
@@ -543,7 +543,7 @@ public class Game2ScriptC1 : Game2Script {
 		int rot = 0;
 		win = true;
 		bool tru = false;
-		bool clover = false;
+		bool closed = false;
 		if(ScrollChecked){
 			for(int i = 0; i < flowe.getPosCount(); i++){
 				int y = flowe.getPosY(i);
@@ -589,20 +589,20 @@ public class Game2ScriptC1 : Game2Script {
 				if(flowe.getFrameMatrix(z, y, x) > 0) {
 				// Looking for samplePipe for this segment
 					int r = 0;
-					int d = 0;
-					bool earth = false;
+					int inClosedSystem = 0;
+					bool reached = false;
 					int myMat = (flowe.levelMatrix[z][y][x] - flowe.levelMatrix[z][y][x] % 100) / 100;
 					int set = -2;
 				// If the pipe is a samplePipe, we do nothing
 					if(flowe.levelMatrix[z][y][x] % 100 != 0){
 					// We search every samplePipe
 						for(int c = 0; c < flowe.startCount; c++) {
-					 		Vector3 cu = new Vector3((int)flowe.startPipes[c].x, (int)flowe.startPipes[c].y, (int)flowe.startPipes[c].z);
+					 		Vector3 start = new Vector3((int)flowe.startPipes[c].x, (int)flowe.startPipes[c].y, (int)flowe.startPipes[c].z);
 					 		if(MyAbs(flowe.getFluidsMatrix(r, z, y * 3 + 1, x * 3 + 1)) > 150){
 					 			if(set != -1 && flowe.getSmallFluidsMatrix(r, z, y * 3 + 1, x * 3 + 1) < 100) {
 					 				for(int i2 = 0; i2 < flowe.startCount; i2++) {
 					 					if(flowe.getFluidsMatrix(r, z, y*3+1, x*3+1) < -150) {
-							 				set = MyAbs(flowe.getFluidsMatrix(r, (int)cu.z, (int)cu.y*3+1, (int)cu.x*3+1)) - 150;
+							 				set = MyAbs(flowe.getFluidsMatrix(r, (int)start.z, (int)start.y*3+1, (int)start.x*3+1)) - 150;
 							 				break;
 					 					}
 					 				}
@@ -621,31 +621,31 @@ public class Game2ScriptC1 : Game2Script {
 					}
 				// Otherwise we just continue
 					r = 0;
-					earth = false;
+					reached = false;
 					for(int c = 0; c < flowe.startCount; c++) {
 					// If we found one normal fluid pipeline, or one that is already in frame and it is full, we cancel the frame
-						if(!earth && flowe.getFluidsMatrix(r, z, y*3+1, x*3+1) < 100 && flowe.getFluidsMatrix(r, z, y*3+1, x*3+1) > 50 &&
+						if(!reached && flowe.getFluidsMatrix(r, z, y*3+1, x*3+1) < 100 && flowe.getFluidsMatrix(r, z, y*3+1, x*3+1) > 50 &&
 							flowe.getFrameMatrix(z, y, x) > 0) 
 						{
-							earth = false;
+							reached = false;
 						} else if(MyAbs(flowe.getSmallFluidsMatrix(r, z, y*3+1, x*3+1)) >= 100 ||
 								(flowe.getFlowInMatrix(z, y, x) > -1 && flowe.getFrameMatrix(z, y, x) >= 100))
 						{
-							earth = true;
+							reached = true;
 						}
 						if(!flowe.closedSystem[c]) {
 							win = false;
 						}
-						if(d == 0 && flowe.closedSystem[c] && flowe.getSmallFluidsMatrix(c, z, y*3+1, x*3+1) > 150) {
+						if(inClosedSystem == 0 && flowe.closedSystem[c] && flowe.getSmallFluidsMatrix(c, z, y*3+1, x*3+1) > 150) {
 							if(flowe.getOutline(z, y, x) < 1) {
 								flowe.setOutline(z, y, x, 2);
-								clover = true;
+								closed = true;
 							}
-							d = 1;
+							inClosedSystem = 1;
 						}
 						r++;
 					}
-					if(!earth && flowe.getFrameMatrix(z, y, x) > -1) { 
+					if(!reached && flowe.getFrameMatrix(z, y, x) > -1) { 
 						flowe.setFrameMatrix(z, y, x, -1);
 						if(pipeMatrixMaterial[z][y][x].GetTexture("_ketto") != null) {
 							pipeMatrixMaterial[z][y][x].SetTexture("_ketto", null);
@@ -671,14 +671,14 @@ public class Game2ScriptC1 : Game2Script {
 		                              		          flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), false),
 		                                 		       (flowe.getFrameMatrix(z, y, x) - 1)));
 		    // If the pipe is part of a closed system, we add the outline to the texture
-						if(d == 0 && flowe.getOutline(z, y, x) > 0) {
+						if(inClosedSystem == 0 && flowe.getOutline(z, y, x) > 0) {
 							pipeMatrixMaterial[z][y][x].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100, 
 																							flowe.getRotation(z, y, x),
 																							flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true),
 																							1,
 																							false));
   							flowe.setOutline(z, y, x, 0);
-				   } else if(d == 1 && flowe.getOutline(z, y, x) == 2) {
+				   } else if(inClosedSystem == 1 && flowe.getOutline(z, y, x) == 2) {
 						pipeMatrixMaterial[z][y][x].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100, 
 																							flowe.getRotation(z, y, x),
 																							flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true),
@@ -763,11 +763,11 @@ public class Game2ScriptC1 : Game2Script {
 		if(win && !trulyWin) {
 			trulyWin = true;
 			Vector3 pos = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320), 24 * (Screen.height / 480), this.camera.nearClipPlane));
-			GameObject primet = (GameObject)Instantiate(pump1prefab, new Vector3(pos.x, pos.y, -6), Quaternion.Euler(0, 180, 0));
-			primet.transform.localScale = new Vector3(1, 1, 1);
+			GameObject pump = (GameObject)Instantiate(pump1prefab, new Vector3(pos.x, pos.y, -6), Quaternion.Euler(0, 180, 0));
+			pump.transform.localScale = new Vector3(1, 1, 1);
 			pos = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320), 64 * (Screen.height / 480), this.camera.nearClipPlane));
-			GameObject brimet = (GameObject)Instantiate(bannerprefab, new Vector3(pos.x, pos.y, -5), Quaternion.Euler(90, 180, 0));
-			brimet.transform.localScale = new Vector3(1280, 1, 320);
+			GameObject banner = (GameObject)Instantiate(bannerprefab, new Vector3(pos.x, pos.y, -5), Quaternion.Euler(90, 180, 0));
+			banner.transform.localScale = new Vector3(1280, 1, 320);
 			
 			int pointssum = 0;
 			
@@ -802,7 +802,7 @@ public class Game2ScriptC1 : Game2Script {
 			endSo.audio.Play();
 			endSaved = true;
 		}
-		if(clover){
+		if(closed){
 			closedSo.audio.Play();
 		}
 	}
