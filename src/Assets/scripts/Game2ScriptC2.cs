@@ -634,7 +634,7 @@ public class Game2ScriptC2 : Game2Script
                 {
                     // rotating
                     Ray ray = mcamera.camera.ScreenPointToRay(Input.mousePosition);
-                    RaycastHit hit = new RaycastHit();
+                    RaycastHit hit;
 
                     if (Physics.Raycast(ray, out hit, 100))
                     {
@@ -754,18 +754,18 @@ public class Game2ScriptC2 : Game2Script
         {
             if (waiter == 0)
             {
-                int x = (int)xvektor.x, z = (int)xvektor.y, y = (int)xvektor.z;
-                if (z < ScrollerFrame.y || z > ScrollerFrame.y + ScrollerFrame.height - 2 || y < ScrollerFrame.x || y > (ScrollerFrame.x) - 2 + ScrollerFrame.width)
+                int z = (int)xvektor.x, y = (int)xvektor.y, x = (int)xvektor.z;
+                if (y < ScrollerFrame.y || y > ScrollerFrame.y + ScrollerFrame.height - 2 || x < ScrollerFrame.x || x > (ScrollerFrame.x) - 2 + ScrollerFrame.width)
                 {
                     for (int i = 0; i < flowe.getPosCount(); i++)
                     {
-                        x = flowe.getPosZ(i);
-                        z = flowe.getPosY(i);
-                        y = flowe.getPosX(i);
-                        flowe.getPipeMatrix(x, z, y).renderer.enabled = true;
-                        if (flowe.getFrameMatrix(x, z, y) >= 0)
+                        z = flowe.getPosZ(i);
+                        y = flowe.getPosY(i);
+                        x = flowe.getPosX(i);
+                        flowe.getPipeMatrix(z, y, x).renderer.enabled = true;
+                        if (flowe.getFrameMatrix(z, y, x) >= 0)
                         {
-                            pipeMatrixMaterial[x][z][y].SetTexture("_ketto", texClass.getTexture((flowe.levelMatrix[x][z][y] - flowe.levelMatrix[x][z][y] % 100) / 100, flowe.levelMatrix[x][z][y] % 100, (flowe.getFlowInMatrix(x, z, y) < 0) ? flowe.getRotation(x, z, y) : flowe.getFlowInMatrix(x, z, y), flowe.getInOut(x, z, y, flowe.getRotation(x, z, y), false), flowe.getFrameMatrix(x, z, y) - 1));
+                            pipeMatrixMaterial[z][y][x].SetTexture("_ketto", texClass.getTexture((flowe.levelMatrix[z][y][x] - flowe.levelMatrix[z][y][x] % 100) / 100, flowe.levelMatrix[z][y][x] % 100, (flowe.getFlowInMatrix(z, y, x) < 0) ? flowe.getRotation(z, y, x) : flowe.getFlowInMatrix(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), false), flowe.getFrameMatrix(z, y, x) - 1));
                         }
 
                         builder.Scroll(1000.0f, 1000.0f, 0, 0);
@@ -798,7 +798,7 @@ public class Game2ScriptC2 : Game2Script
     {
         idleslow--;
         flowslow--;
-        int ch = 0;
+        int rot = 0;
 
         win = true;
 
@@ -851,45 +851,45 @@ public class Game2ScriptC2 : Game2Script
         {
             for (int a = 0; a < flowe.getPosCount(); a++)
             {
-                int z = flowe.getPosZ(a), x = flowe.getPosY(a), y = flowe.getPosX(a);
-                if (flowe.levelMatrix[z][x][y] % 100 == 6)
+                int z = flowe.getPosZ(a), y = flowe.getPosY(a), x = flowe.getPosX(a);
+                if (flowe.levelMatrix[z][y][x] % 100 == 6)
                 {
-                    if (flowe.getFrameMatrix(z, x, y) > 99 || flowe.getFrameMatrix(z, x, y) < 0)
+                    if (flowe.getFrameMatrix(z, y, x) > 99 || flowe.getFrameMatrix(z, y, x) < 0)
                     {
                         win = false;
                     }
                 }
 
-                if (flowe.getFrameMatrix(z, x, y) > 0)
+                if (flowe.getFrameMatrix(z, y, x) > 0)
                 {
-                    int i = 0, ff = 0;
-                    bool looked = false;
-                    int need = (flowe.levelMatrix[z][x][y] - flowe.levelMatrix[z][x][y] % 100) / 100;
-                    int more = -2;
-                    if (flowe.levelMatrix[z][x][y] % 100 != 0)
+                    int i = 0, inClosedSystem = 0;
+                    bool reached = false;
+                    int need = (flowe.levelMatrix[z][y][x] - flowe.levelMatrix[z][y][x] % 100) / 100;
+                    int newFluid = -2;
+                    if (flowe.levelMatrix[z][y][x] % 100 != 0)
                     {
                         for (int st = 0; st < flowe.startCount; st++)
                         {
-                            Vector3 e = flowe.startPipes[st];
-                            if (MyAbs(flowe.getFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1)) > 150)
+                            Vector3 start = flowe.startPipes[st];
+                            if (MyAbs(flowe.getFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1)) > 150)
                             {
-                                if (more != -1 && flowe.getSmallFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1) < 100)
+                                if (newFluid != -1 && flowe.getSmallFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1) < 100)
                                 {
 
                                     for (int o = 0; o < flowe.startCount; o++)
                                     {
-                                        if (flowe.getFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1) < -150)
+                                        if (flowe.getFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1) < -150)
                                         {
-                                            more = MyAbs(flowe.getFluidsMatrix(i, (int)e.z, (int)e.y * 3 + 1, (int)e.x * 3 + 1)) - 150;
+                                            newFluid = MyAbs(flowe.getFluidsMatrix(i, (int)start.z, (int)start.y * 3 + 1, (int)start.x * 3 + 1)) - 150;
                                         }
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    if (flowe.getSmallFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1) - 150 == need)
+                                    if (flowe.getSmallFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1) - 150 == need)
                                     {
-                                        more = -1;
+                                        newFluid = -1;
                                     }
                                 }
                             }
@@ -898,21 +898,21 @@ public class Game2ScriptC2 : Game2Script
                         }
                     }
 
-                    if (more >= 0)
-                        flowe.levelMatrix[z][x][y] = more * 100 + flowe.levelMatrix[z][x][y] % 100;
+                    if (newFluid >= 0)
+                        flowe.levelMatrix[z][y][x] = newFluid * 100 + flowe.levelMatrix[z][y][x] % 100;
 
 
                     i = 0;
-                    looked = false;
+                    reached = false;
                     for (int o = 0; o < flowe.startCount; o++)
                     {
-                        if (!looked && flowe.getFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1) < 100 && flowe.getFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1) > 50 && flowe.getFrameMatrix(z, x, y) > 0)
+                        if (!reached && flowe.getFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1) < 100 && flowe.getFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1) > 50 && flowe.getFrameMatrix(z, y, x) > 0)
                         {
-                            looked = false;
+                            reached = false;
                         }
-                        else if (MyAbs(flowe.getSmallFluidsMatrix(i, z, x * 3 + 1, y * 3 + 1)) >= 100 || (flowe.getFlowInMatrix(z, x, y) > -1 && flowe.getFrameMatrix(z, x, y) >= 100))
+                        else if (MyAbs(flowe.getSmallFluidsMatrix(i, z, y * 3 + 1, x * 3 + 1)) >= 100 || (flowe.getFlowInMatrix(z, y, x) > -1 && flowe.getFrameMatrix(z, y, x) >= 100))
                         {
-                            looked = true;
+                            reached = true;
                         }
                         i++;
                     }
@@ -924,105 +924,105 @@ public class Game2ScriptC2 : Game2Script
                             win = false;
                         }
 
-                        if (ff == 0 && flowe.closedSystem[o] && flowe.getSmallFluidsMatrix(o, z, x * 3 + 1, y * 3 + 1) > 150)
+                        if (inClosedSystem == 0 && flowe.closedSystem[o] && flowe.getSmallFluidsMatrix(o, z, y * 3 + 1, x * 3 + 1) > 150)
                         {
-                            if (flowe.getOutline(z, x, y) < 1)
+                            if (flowe.getOutline(z, y, x) < 1)
                             {
-                                flowe.setOutline(z, x, y, 2);
+                                flowe.setOutline(z, y, x, 2);
                                 closed = true;
                             }
-                            ff = 1;
+                            inClosedSystem = 1;
                         }
                     }
 
-                    if (!looked && flowe.getFrameMatrix(z, x, y) > -1)
+                    if (!reached && flowe.getFrameMatrix(z, y, x) > -1)
                     {
-                        flowe.setFrameMatrix(z, x, y, -1);
-                        if (pipeMatrixMaterial[z][x][y].GetTexture("_ketto") != null)
+                        flowe.setFrameMatrix(z, y, x, -1);
+                        if (pipeMatrixMaterial[z][y][x].GetTexture("_ketto") != null)
                         {
-                            pipeMatrixMaterial[z][x][y].SetTexture("_ketto", null);
+                            pipeMatrixMaterial[z][y][x].SetTexture("_ketto", null);
                         }
                     }
 
-                    if (flowe.getFrameMatrix(z, x, y) == -1 && flowe.getOutline(z, x, y) != 0)
+                    if (flowe.getFrameMatrix(z, y, x) == -1 && flowe.getOutline(z, y, x) != 0)
                     {
-                        flowe.getPipeMatrix(z, x, y).renderer.material.SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][x][y] % 100, flowe.getRotation(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), true), 1, false));
+                        flowe.getPipeMatrix(z, y, x).renderer.material.SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100, flowe.getRotation(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true), 1, false));
 
-                        flowe.setOutline(z, x, y, 0);
+                        flowe.setOutline(z, y, x, 0);
                     }
 
-                    if (x >= (int)ScrollerFrame.y - 1 && x <= (int)ScrollerFrame.y - 1 + (int)ScrollerFrame.height && y >= (int)ScrollerFrame.x - 1 && y <= (int)ScrollerFrame.x - 1 + (int)ScrollerFrame.width && flowe.getFrameMatrix(z, x, y) >= 0)
+                    if (y >= (int)ScrollerFrame.y - 1 && y <= (int)ScrollerFrame.y - 1 + (int)ScrollerFrame.height && x >= (int)ScrollerFrame.x - 1 && x <= (int)ScrollerFrame.x - 1 + (int)ScrollerFrame.width && flowe.getFrameMatrix(z, y, x) >= 0)
                     {
-                        pipeMatrixMaterial[z][x][y].SetTexture("_ketto", texClass.getTexture((flowe.levelMatrix[z][x][y] - flowe.levelMatrix[z][x][y] % 100) / 100, flowe.levelMatrix[z][x][y] % 100, (flowe.getFlowInMatrix(z, x, y) < 0) ? flowe.getRotation(z, x, y) : flowe.getFlowInMatrix(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), false), flowe.getFrameMatrix(z, x, y) - 1));
+                        pipeMatrixMaterial[z][y][x].SetTexture("_ketto", texClass.getTexture((flowe.levelMatrix[z][y][x] - flowe.levelMatrix[z][y][x] % 100) / 100, flowe.levelMatrix[z][y][x] % 100, (flowe.getFlowInMatrix(z, y, x) < 0) ? flowe.getRotation(z, y, x) : flowe.getFlowInMatrix(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), false), flowe.getFrameMatrix(z, y, x) - 1));
 
-                        if (ff == 0 && flowe.getOutline(z, x, y) > 0)
+                        if (inClosedSystem == 0 && flowe.getOutline(z, y, x) > 0)
                         {
-                            pipeMatrixMaterial[z][x][y].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][x][y] % 100, flowe.getRotation(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), true), 1, false));
-                            flowe.setOutline(z, x, y, 0);
+                            pipeMatrixMaterial[z][y][x].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100, flowe.getRotation(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true), 1, false));
+                            flowe.setOutline(z, y, x, 0);
                         }
-                        else if (ff == 1 && flowe.getOutline(z, x, y) == 2)
+                        else if (inClosedSystem == 1 && flowe.getOutline(z, y, x) == 2)
                         {
-                            pipeMatrixMaterial[z][x][y].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][x][y] % 100, flowe.getRotation(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), true), 1, true));
-                            flowe.setOutline(z, x, y, 1);
+                            pipeMatrixMaterial[z][y][x].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100, flowe.getRotation(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true), 1, true));
+                            flowe.setOutline(z, y, x, 1);
                         }
                     }
                 }
 
 
-                if (flowe.getOutline(z,x,y) <1 && flowe.getFrameMatrix(z,x,y) >-1)
+                if (flowe.getOutline(z,y,x) <1 && flowe.getFrameMatrix(z,y,x) >-1)
                 {
                     win = false;
                 }
 
-                if (flowe.getFrameMatrix(z, x, y) > 0)
+                if (flowe.getFrameMatrix(z, y, x) > 0)
                 {
-                    if (flowe.getFrameMatrix(z, x, y) == 10)
+                    if (flowe.getFrameMatrix(z, y, x) == 10)
                     {
-                        flowe.setFrameMatrix(z, x, y, 1);
+                        flowe.setFrameMatrix(z, y, x, 1);
                     }
-                    else if (flowe.getFrameMatrix(z, x, y) == 110)
+                    else if (flowe.getFrameMatrix(z, y, x) == 110)
                     {
-                        flowe.setFrameMatrix(z, x, y, 1);
+                        flowe.setFrameMatrix(z, y, x, 1);
                     }
-                    else if (flowe.getFrameMatrix(z, x, y) < 9)
+                    else if (flowe.getFrameMatrix(z, y, x) < 9)
                     {
                         if (idleslow <= 0)
                         {
-                            flowe.setFrameMatrix(z, x, y, flowe.getFrameMatrix(z, x, y) + 1);
+                            flowe.setFrameMatrix(z, y, x, flowe.getFrameMatrix(z, y, x) + 1);
                         }
                     }
                     else
                     {
                         if (flowslow <= 0)
                         {
-                            flowe.setFrameMatrix(z, x, y, flowe.getFrameMatrix(z, x, y) + 1);
+                            flowe.setFrameMatrix(z, y, x, flowe.getFrameMatrix(z, y, x) + 1);
                         }
                         win = false;
-                        if (flowe.levelMatrix[z][x][y] % 100 == 1 || flowe.levelMatrix[z][x][y] % 100 == 6 || flowe.levelMatrix[z][x][y] % 100 == 0)
+                        if (flowe.levelMatrix[z][y][x] % 100 == 1 || flowe.levelMatrix[z][y][x] % 100 == 6 || flowe.levelMatrix[z][y][x] % 100 == 0)
                         {
-                            ch = rotHelp[flowe.levelMatrix[z][x][y] % 100, flowe.getFlowInMatrix(z, x, y)];
+                            rot = rotHelp[flowe.levelMatrix[z][y][x] % 100, flowe.getFlowInMatrix(z, y, x)];
 
                             //if the pipe is the frontally glass tube
-                            if (flowe.levelMatrix[1][x][y] % 100 == 1 && ch == 1)
+                            if (flowe.levelMatrix[1][y][x] % 100 == 1 && rot == 1)
                             {
-                                flowe.getPipeMatrix(z, x, y).transform.rotation = Quaternion.Euler(90.0f, 180.0f, 0.0f);
-                                ch = -1;
+                                flowe.getPipeMatrix(z, y, x).transform.rotation = Quaternion.Euler(90.0f, 180.0f, 0.0f);
+                                rot = -1;
                             }
 
-                            if (ch != -1 && FlowEngine.rotationMatrix[z][x][y] != ch)
+                            if (rot != -1 && FlowEngine.rotationMatrix[z][y][x] != rot)
                             {
-                                flowe.setRotation(z, x, y, ch, false);
-                                flowe.getPipeMatrix(z, x, y).transform.rotation = Quaternion.Euler(-(FlowEngine.rotationMatrix[z][x][y]) * 90 - 180, 90.0f, 270.0f);
+                                flowe.setRotation(z, y, x, rot, false);
+                                flowe.getPipeMatrix(z, y, x).transform.rotation = Quaternion.Euler(-(FlowEngine.rotationMatrix[z][y][x]) * 90 - 180, 90.0f, 270.0f);
                             }
                         }
-                        else if (flowe.levelMatrix[z][x][y] % 100 == 4)
+                        else if (flowe.levelMatrix[z][y][x] % 100 == 4)
                         {
-                            ch = rotHelp[flowe.levelMatrix[z][x][y] % 100, flowe.getFlowInMatrix(z, x, y)];
+                            rot = rotHelp[flowe.levelMatrix[z][y][x] % 100, flowe.getFlowInMatrix(z, y, x)];
 
-                            if (ch != -1 && FlowEngine.rotationMatrix[z][x][y] != ch)
+                            if (rot != -1 && FlowEngine.rotationMatrix[z][y][x] != rot)
                             {
-                                flowe.setRotation(z, x, y, ch, false);
-                                flowe.getPipeMatrix(z, x, y).transform.rotation = Quaternion.Euler(-(FlowEngine.rotationMatrix[z][x][y]) * 90 - 180, 90.0f, 270.0f);
+                                flowe.setRotation(z, y, x, rot, false);
+                                flowe.getPipeMatrix(z, y, x).transform.rotation = Quaternion.Euler(-(FlowEngine.rotationMatrix[z][y][x]) * 90 - 180, 90.0f, 270.0f);
                             }
 
                         }
