@@ -20,7 +20,7 @@ public class AnimScript : MonoBehaviour {
 	private int deg; //for smoke move
 
 /***********************************************/
-	public void Start_Init(int frame_id, int frame_mov, int idlespeed, int movspeed, bool back, Vector2 p, string rr) {
+	public void Start_Init(int frame_id, int frame_mov, int idlespeed, int movspeed, bool back, Vector2 p, string animName) {
 		iframe_id = frame_id;
 		iframe_mov = frame_mov;
 		ispeed = idlespeed;
@@ -31,7 +31,7 @@ public class AnimScript : MonoBehaviour {
 		iback = back;
 		loc_back = false;
 		state = 0;
-		sName = rr;
+		sName = animName;
 	}
 /*------------------*/
 	public void LoadIdle( string pathe, bool backWard) {

@@ -13,7 +13,7 @@ public class runLight : MonoBehaviour {
 	private int slow5 = 6;// for intro bird
 	private int slow6 = 6;// for music note
 	private int slow = 2;// for speedLended
-	private GameObject tgx;
+	private GameObject puffClone;
 	private int frame; // intro fire
 	
 	public GameObject puffPref; //  music note puff
@@ -28,7 +28,7 @@ public class runLight : MonoBehaviour {
 	{
 		type = a;
 		slow2 = Random.Range(16, 160);
-		tgx = new GameObject();
+		puffClone = new GameObject();
 	}
 	
 	public void setPivot(Vector3 piv)
@@ -129,16 +129,16 @@ public class runLight : MonoBehaviour {
 			{
 				if(puff == false)
 				{
-					Destroy(tgx.gameObject);
-					tgx = (GameObject)Instantiate(puffPref, new Vector3(transform.position.x - 2, transform.position.y, transform.position.z), Quaternion.Euler(90f,180,0) );
-					tgx.transform.localScale = new Vector3(50, 0f,50);
-					tgx.renderer.material.SetColor("_Color", new Color(255,255,255,255)); 
+					Destroy(puffClone.gameObject);
+					puffClone = (GameObject)Instantiate(puffPref, new Vector3(transform.position.x - 2, transform.position.y, transform.position.z), Quaternion.Euler(90f,180,0) );
+					puffClone.transform.localScale = new Vector3(50, 0f,50);
+					puffClone.renderer.material.SetColor("_Color", new Color(255,255,255,255)); 
 					puff = true;
 				}
 				else
 				{
-					tgx.transform.localScale = new Vector3(tgx.transform.localScale.x-1, 0f, tgx.transform.localScale.z-1);
-					if (tgx.transform.localScale.x <= 0)
+					puffClone.transform.localScale = new Vector3(puffClone.transform.localScale.x-1, 0f, puffClone.transform.localScale.z-1);
+					if (puffClone.transform.localScale.x <= 0)
 					{
 		                 puff = false;
 		             } 
