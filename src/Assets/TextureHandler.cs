@@ -17,9 +17,9 @@ public class TextureHandler : MonoBehaviour {
 	}
 	void Start()
 	{
-		if (loadedAge!=(string)levelmenuscript.AgeToLoad)
+		if (loadedAge!=levelmenuscript.AgeToLoad)
 		{
-			loadedAge = (string)levelmenuscript.AgeToLoad;
+			loadedAge = levelmenuscript.AgeToLoad;
 		}
 	}
 	public void LoadPipes(string age)

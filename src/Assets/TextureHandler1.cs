@@ -13,7 +13,7 @@ public class TextureHandler1 : TextureHandler {
 		{
 			Debug.Log("BIGLOAD");
 			LoadFluids();
-			loadedAge = (string)levelmenuscript.AgeToLoad;
+			loadedAge = levelmenuscript.AgeToLoad;
 		}
 	}
 	private void LoadFluids()
@@ -22,8 +22,7 @@ public class TextureHandler1 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Rock_Age" || levelmenuscript.AgeToLoad=="Antic_Age" || levelmenuscript.AgeToLoad=="Western_Age")
 		{	
 		wtomb = new string[230];
-		Object[] Fwaters = new Object[230];
-		Fwaters = Resources.LoadAll("FWater", typeof(Texture2D));
+		Object[] Fwaters = Resources.LoadAll("FWater", typeof(Texture2D));
 				
 		foreach (Object obj in Fwaters)
 		{
@@ -38,8 +37,7 @@ public class TextureHandler1 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Rock_Age" || challengemenuscript.AgeToLoad=="Rock_Age")
 		{
 			ltomb = new string[230];
-			Object[] Flavas = new Object[230];
-			Flavas = Resources.LoadAll("FLava", typeof(Texture2D));
+			Object[] Flavas = Resources.LoadAll("FLava", typeof(Texture2D));
 					
 			foreach (Object obj in Flavas)
 			{

@@ -15,15 +15,14 @@ public class TextureHandler2 : TextureHandler {
 		{
 			Debug.Log("BIGLOAD");
 			LoadFluids();
-			loadedAge = (string)levelmenuscript.AgeToLoad;
+			loadedAge = levelmenuscript.AgeToLoad;
 		}
 	}
 	private void LoadFluids()
 	{
 		int i=0;
 		wtomb = new string[230];
-		Object[] Fwaters = new Object[230];
-		Fwaters = Resources.LoadAll("FWater", typeof(Texture2D));
+		Object[] Fwaters = Resources.LoadAll("FWater", typeof(Texture2D));
 				
 		foreach (Object obj in Fwaters)
 		{
@@ -37,8 +36,7 @@ public class TextureHandler2 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Antic_Age" ||levelmenuscript.AgeToLoad=="Medieval_Age" ||levelmenuscript.AgeToLoad=="Maffia_Age" || challengemenuscript.AgeToLoad=="Antic_Age")
 		{
 			btomb = new string[230];
-			Object[] Fwines = new Object[230];
-			Fwines = Resources.LoadAll("FWine", typeof(Texture2D));
+			Object[] Fwines = Resources.LoadAll("FWine", typeof(Texture2D));
 					
 			foreach (Object obj in Fwines)
 			{
@@ -54,8 +52,7 @@ public class TextureHandler2 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Antic_Age" || challengemenuscript.AgeToLoad=="Antic_Age")
 		{
 			ttomb = new string[230];
-			Object[] Fthermals = new Object[230];
-			Fthermals = Resources.LoadAll("FThermal", typeof(Texture2D));
+			Object[] Fthermals = Resources.LoadAll("FThermal", typeof(Texture2D));
 						
 			foreach (Object obj in Fthermals)
 			{

@@ -17,7 +17,7 @@ public class TextureHandler4 : TextureHandler {
 		{
 			Debug.Log("BIGLOAD");
 			LoadFluids();
-			loadedAge = (string)levelmenuscript.AgeToLoad;
+			loadedAge = levelmenuscript.AgeToLoad;
 		}
 	}
 	
@@ -36,9 +36,8 @@ public class TextureHandler4 : TextureHandler {
 	{
 		int i=0;
 		wtomb = new string[470];
-		Object[] Fwaters = new Object[230];
 
-		Fwaters = Resources.LoadAll("FWater", typeof(Texture2D));
+		Object[] Fwaters = Resources.LoadAll("FWater", typeof(Texture2D));
 
 		foreach (Object obj in Fwaters)
 		{
@@ -52,8 +51,7 @@ public class TextureHandler4 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Western_Age" )
 		{
 			ctomb = new string[230];
-			Object[] Fcoals = new Object[230];
-			Fcoals = Resources.LoadAll("FCoal", typeof(Texture2D));
+			Object[] Fcoals = Resources.LoadAll("FCoal", typeof(Texture2D));
 					
 			foreach (Object obj in Fcoals)
 			{
@@ -69,8 +67,7 @@ public class TextureHandler4 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Western_Age" || levelmenuscript.AgeToLoad=="Maffia_Age")
 		{
 			whtomb = new string[230];
-			Object[] Fwhiskeys = new Object[230];
-			Fwhiskeys = Resources.LoadAll("FWhiskey", typeof(Texture2D));
+			Object[] Fwhiskeys = Resources.LoadAll("FWhiskey", typeof(Texture2D));
 						
 			foreach (Object obj in Fwhiskeys)
 			{
@@ -85,8 +82,7 @@ public class TextureHandler4 : TextureHandler {
 		if (levelmenuscript.AgeToLoad=="Western_Age")
 		{
 			gtomb = new string[230];
-			Object[] Fgolds = new Object[230];
-			Fgolds = Resources.LoadAll("FGold", typeof(Texture2D));
+			Object[] Fgolds = Resources.LoadAll("FGold", typeof(Texture2D));
 						
 			foreach (Object obj in Fgolds)
 			{

@@ -42,9 +42,8 @@ public class TextureHandler5 : TextureHandler
 		int o = 0;
 		
 		wtomb = new string[470]; //Water
-		Object[] texturesgas = new Object[470] ; 
-        texturesgas = Resources.LoadAll("FWater", typeof(Texture2D));
-		foreach(Object a in texturesgas)
+        Object[] texturesWater = Resources.LoadAll("FWater", typeof(Texture2D));
+		foreach(Object a in texturesWater)
        	{
             Texture2D theTexure = (Texture2D)a; 
 			wtomb[o] = theTexure.name;
@@ -59,8 +58,7 @@ public class TextureHandler5 : TextureHandler
 		|| levelmenuscript.AgeToLoad == "Maffia_Age")
 		{ 
 			btomb = new string[470]; //Wine
-			Object[] texturesbase1 = new Object[470] ; 
-			texturesbase1 = Resources.LoadAll("FWine", typeof(Texture2D));
+			Object[] texturesbase1 = Resources.LoadAll("FWine", typeof(Texture2D));
 			foreach(Object a in texturesbase1)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 
@@ -76,8 +74,7 @@ public class TextureHandler5 : TextureHandler
 		|| levelmenuscript.AgeToLoad == "Maffia_Age")
 		{ 
 			whtomb = new string[470]; //Whiskey
-			Object[] texturesbase2 = new Object[470] ; 
-			texturesbase2 = Resources.LoadAll("FWhiskey", typeof(Texture2D));
+			Object[] texturesbase2 = Resources.LoadAll("FWhiskey", typeof(Texture2D));
 			foreach(Object a in texturesbase2)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 
@@ -91,8 +88,7 @@ public class TextureHandler5 : TextureHandler
 		if (levelmenuscript.AgeToLoad == "Maffia_Age")
 		{ 
 			cotomb = new string[470]; //Cola
-			Object[] texturesbase3 = new Object[470] ; 
-			texturesbase3 = Resources.LoadAll("FCola", typeof(Texture2D));
+			Object[] texturesbase3 = Resources.LoadAll("FCola", typeof(Texture2D));
 			foreach(Object a in texturesbase3)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 

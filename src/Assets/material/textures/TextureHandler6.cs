@@ -34,9 +34,8 @@ public class TextureHandler6 : TextureHandler
 		int o = 0;
 		
 		wtomb = new string[470]; //Water
-		Object[] texturesgas = new Object[470] ; 
-        texturesgas = Resources.LoadAll("FWater", typeof(Texture2D));
-		foreach(Object a in texturesgas)
+        Object[] texturesWater = Resources.LoadAll("FWater", typeof(Texture2D));
+		foreach(Object a in texturesWater)
        	{
             Texture2D theTexure = (Texture2D)a; 
 			wtomb[o] = theTexure.name;
@@ -52,8 +51,7 @@ public class TextureHandler6 : TextureHandler
 		|| levelmenuscript.AgeToLoad == "Oil_Age")
 		{ 
 			btomb = new string[470]; //Oil
-			Object[] texturesbase1 = new Object[470] ; 
-			texturesbase1 = Resources.LoadAll("FOil", typeof(Texture2D));
+			Object[] texturesbase1 = Resources.LoadAll("FOil", typeof(Texture2D));
 			foreach(Object a in texturesbase1)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 
@@ -69,8 +67,7 @@ public class TextureHandler6 : TextureHandler
 		|| levelmenuscript.AgeToLoad == "Oil_Age")
 		{ 
 			mtomb = new string[470]; //GasOline
-			Object[] texturesbase1 = new Object[470] ; 
-			texturesbase1 = Resources.LoadAll("FGasOline", typeof(Texture2D));
+			Object[] texturesbase1 = Resources.LoadAll("FGasOline", typeof(Texture2D));
 			foreach(Object a in texturesbase1)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 

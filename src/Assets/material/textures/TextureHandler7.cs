@@ -38,9 +38,8 @@ public class TextureHandler7 : TextureHandler
 		|| levelmenuscript.AgeToLoad == "Western_Age")
 		{ 
 			wtomb = new string[230]; //WATER
-			Object[] texturesgas = new Object[230] ; 
-			texturesgas = Resources.LoadAll("FWater", typeof(Texture2D));
-			foreach(Object a in texturesgas)
+			Object[] texturesWater = Resources.LoadAll("FWater", typeof(Texture2D));
+			foreach(Object a in texturesWater)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 
 				wtomb[o] = theTexure.name;
@@ -57,8 +56,7 @@ public class TextureHandler7 : TextureHandler
 		|| challengemenuscript.AgeToLoad == "Medieval_Age")
 		{ 
 			btomb = new string[230]; //Waste
-			Object[] texturesbase1 = new Object[230] ; 
-			texturesbase1 = Resources.LoadAll("FWaste", typeof(Texture2D));
+			Object[] texturesbase1 = Resources.LoadAll("FWaste", typeof(Texture2D));
 			foreach(Object a in texturesbase1)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 
@@ -71,8 +69,7 @@ public class TextureHandler7 : TextureHandler
 		
 		o = 0;
 			mtomb = new string[230]; //GAS
-			Object[] texturesbase2 = new Object[230] ; 
-			texturesbase2 = Resources.LoadAll("FGas", typeof(Texture2D));
+			Object[] texturesbase2 = Resources.LoadAll("FGas", typeof(Texture2D));
 			foreach(Object a in texturesbase2)
 		   	{
 				Texture2D theTexure = (Texture2D)a; 
