@@ -1348,7 +1348,6 @@ public class FlowEngine : MonoBehaviour {
 	}
 		
 	public void RunGameEngine(int first) {
-		int T = 0;
 		
 		for (int i = 0; i < startCount; i++) {
 			collDet[i]=0;
@@ -1361,7 +1360,6 @@ public class FlowEngine : MonoBehaviour {
 			closed = true;
 			reachEnd = false;
 			RunFrom ((int)startPipes [i].z, (int)startPipes [i].y * 3 + 1, (int)startPipes [i].x * 3 + 1, i, smallSystems [i], systems [i], 2, true);
-			T++;
 			
 			
 			if (closed && reachEnd == true) {

@@ -459,7 +459,6 @@ public class FlowEngineC1 : FlowEngine {
     }
 
     public void RunGameEngine() {
-        int pIr = 0;
 
         if (skipSyss.Count != 0) {
             skipSyss.Clear();
@@ -481,7 +480,6 @@ public class FlowEngineC1 : FlowEngine {
 
             if (!toSkip) {
                 RunFrom((int)startPipes[i].z, 3 * (int)startPipes[i].y + 1, 3 * (int)startPipes[i].x + 1, i, smallSystems[i], systems[i], 2, true);
-                pIr++;
 
                 if (closed && reachEnd) {
                     closedSystem[i] = true;

@@ -487,7 +487,6 @@ public class FlowEngineC2 : FlowEngine
     }
     public bool RunGameEngine(ref Vector3 outflowAt)
     {
-        int g = 0;
         bool anyOutflow = false;
         if (skipSyss.Count != 0) skipSyss.Clear();
 
@@ -510,7 +509,6 @@ public class FlowEngineC2 : FlowEngine
             if (!skip)
             {
                 RunFrom((int)startPipes[sys].z, (int)startPipes[sys].y * 3 + 1, (int)startPipes[sys].x * 3 + 1, sys, smallSystems[sys], systems[sys], 2, true);
-                g++;
 
                 if (closed && reachEnd) closedSystem[sys] = true;
                 else closedSystem[sys] = false;
