@@ -14,8 +14,8 @@ public class FlowEngine : MonoBehaviour {
 	public static int[][][] fluidMatrix;
 	public static int[][][] flowInMatrix;
 	public static int[][][] tempflowInMatrix;
-	public static int[][][] inoutarraylist;
-	public static int[][][] tempinoutarraylist;
+	public static int[][][] systemMatrix;
+	public static int[][][] tempSystemMatrix;
 	public static int[][][] outlineMatrix;
 	public static int[][][] coll1Matrix;
 	public static int[][][] coll2Matrix;
@@ -111,8 +111,8 @@ public class FlowEngine : MonoBehaviour {
 
 	void Start () {
 		startPipesH = new ArrayList ();
-		inoutarraylist = new int[2][][];
-		tempinoutarraylist = new int[2][][];
+		systemMatrix = new int[2][][];
+		tempSystemMatrix = new int[2][][];
 		levelMatrix = new int[2][][];
 		frameMatrix = new int[2][][];
 		rotationMatrix = new int[2][][];
@@ -125,11 +125,11 @@ public class FlowEngine : MonoBehaviour {
 
 
 
-		inoutarraylist [0] = new int[Game2Script.world_height][];
-		inoutarraylist [1] = new int[Game2Script.world_height][];
+		systemMatrix [0] = new int[Game2Script.world_height][];
+		systemMatrix [1] = new int[Game2Script.world_height][];
 
-		tempinoutarraylist [0] = new int[Game2Script.world_height][];
-		tempinoutarraylist [1] = new int[Game2Script.world_height][];
+		tempSystemMatrix [0] = new int[Game2Script.world_height][];
+		tempSystemMatrix [1] = new int[Game2Script.world_height][];
 
 		levelMatrix [0] = new int[Game2Script.world_height][];
 		levelMatrix [1] = new int[Game2Script.world_height][];
@@ -160,11 +160,11 @@ public class FlowEngine : MonoBehaviour {
 			levelMatrix[0][i] = new int[Game2Script.world_width];
 			levelMatrix[1][i] = new int[Game2Script.world_width];
 
-			inoutarraylist[0][i] = new int[Game2Script.world_width];
-			inoutarraylist[1][i] = new int[Game2Script.world_width];
+			systemMatrix[0][i] = new int[Game2Script.world_width];
+			systemMatrix[1][i] = new int[Game2Script.world_width];
 
-			tempinoutarraylist[0][i] = new int[Game2Script.world_width];
-			tempinoutarraylist[1][i] = new int[Game2Script.world_width];
+			tempSystemMatrix[0][i] = new int[Game2Script.world_width];
+			tempSystemMatrix[1][i] = new int[Game2Script.world_width];
 
 			frameMatrix[0][i] = new int[Game2Script.world_width];
 			frameMatrix[1][i] = new int[Game2Script.world_width];
@@ -221,10 +221,10 @@ public class FlowEngine : MonoBehaviour {
 				rotationMatrix[1][a2][a3] = -1;
 				outlineMatrix[0][a2][a3] = 0;
 				outlineMatrix[1][a2][a3] = 0;
-				inoutarraylist[0][a2][a3] = -1;
-				inoutarraylist[1][a2][a3] = -1;
-				tempinoutarraylist[0][a2][a3] = -1;
-				tempinoutarraylist[1][a2][a3] = -1;
+				systemMatrix[0][a2][a3] = -1;
+				systemMatrix[1][a2][a3] = -1;
+				tempSystemMatrix[0][a2][a3] = -1;
+				tempSystemMatrix[1][a2][a3] = -1;
 			}
 		}
 	}
@@ -507,17 +507,17 @@ public class FlowEngine : MonoBehaviour {
 	public int getLeakCount(int k){
 		return leak[k].Count;
 	}
-	public int getTempInOutArrayList(int a1, int a2, int a3){
-		return tempinoutarraylist [a1][a2][a3];
+	public int getTempSystemMatrix(int a1, int a2, int a3){
+		return tempSystemMatrix [a1][a2][a3];
 	}
-	public void setTempInOutArrayList(int a1, int a2, int a3,int value){
-		tempinoutarraylist [a1][a2][a3] = value;
+	public void setTempSystemMatrix(int a1, int a2, int a3,int value){
+		tempSystemMatrix [a1][a2][a3] = value;
 	}
-	public int getInOutArrayList(int a1, int a2, int a3){
-		return inoutarraylist [a1][a2][a3];
+	public int getSystemMatrix(int a1, int a2, int a3){
+		return systemMatrix [a1][a2][a3];
 	}
-	public void setInOutArrayList(int a1, int a2, int a3,int value){
-		inoutarraylist [a1][a2][a3] = value;
+	public void setSystemMatrix(int a1, int a2, int a3,int value){
+		systemMatrix [a1][a2][a3] = value;
 	}
 	public int getFrameMatrix(int a1, int a2, int a3){
 		return frameMatrix [a1] [a2] [a3];
@@ -668,12 +668,12 @@ public class FlowEngine : MonoBehaviour {
 			
 			frameMatrix[z][y][x] = 1;
 			leak[i].Add(startPipes[i]);
-			inoutarraylist[z][y][x] = i;
+			systemMatrix[z][y][x] = i;
 			
 		}
 	}
 	public void printInfo(int az, int ay, int ax){
-		int wh = inoutarraylist[az][ay][ax];
+		int wh = systemMatrix[az][ay][ax];
 		Debug.Log ("-----------------------");
 		Debug.Log ("INOUTARRAYLIST: "+wh);
 		Debug.Log ("GETFLOWIN: "+flowInMatrix [az] [ay] [ax]);
@@ -761,15 +761,15 @@ public class FlowEngine : MonoBehaviour {
 											
 										} else {
 											cs = -2;
-											if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x] 
-											    && !matches [a5].Contains (inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x]) && levelMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-												matches [a5].Add (inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x]);
-												matches [inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
+											if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] 
+											    && !matches [a5].Contains (systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x]) && levelMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
+												matches [a5].Add (systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x]);
+												matches [systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
 												Debug.Log ("MATCHESLE");
-											} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x]
+											} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x]
 													   && levelMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-												collDet [inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x]] = 1;
-												collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 	
 												if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 													if(frameMatrix [(int)a.z] [(int)a.y+1] [(int)a.x] < 100 && frameMatrix [(int)a.z] [(int)a.y+1] [(int)a.x] > 0){
@@ -778,7 +778,7 @@ public class FlowEngine : MonoBehaviour {
 														coll2Matrix[(int)a.z][(int)a.y+1][(int)a.x] = 1;
 														coll1Matrix[(int)a.z][(int)a.y+1][(int)a.x] = 1;
 														GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+1,-a.y+6.8f,-2),Quaternion.Euler(90,270,90));
-														created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [(int)a.z] [(int)a.y + 1] [(int)a.x]],0 
+														created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [(int)a.z] [(int)a.y + 1] [(int)a.x]],0 
 														                                                   , frameMatrix ,coll1Matrix ,coll2Matrix , (int)a.z , (int)a.y , (int)a.x
 														                                                   , (int)a.z , (int)a.y+1, (int)a.x );
 														Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -805,16 +805,16 @@ public class FlowEngine : MonoBehaviour {
 											} else {
 												cs = -2;
 												 if (
-												    (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y + 1] [(int)a.x])
-												    && !matches [a5].Contains (inoutarraylist [az] [(int)a.y + 1] [(int)a.x]) && levelMatrix [az] [(int)a.y + 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-													matches [a5].Add (inoutarraylist [az] [(int)a.y + 1] [(int)a.x]);
-													matches [inoutarraylist [az] [(int)a.y + 1] [(int)a.x]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
+												    (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y + 1] [(int)a.x])
+												    && !matches [a5].Contains (systemMatrix [az] [(int)a.y + 1] [(int)a.x]) && levelMatrix [az] [(int)a.y + 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
+													matches [a5].Add (systemMatrix [az] [(int)a.y + 1] [(int)a.x]);
+													matches [systemMatrix [az] [(int)a.y + 1] [(int)a.x]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
 													Debug.Log ("MATCHESLE");
-												} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y + 1] [(int)a.x]
+												} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y + 1] [(int)a.x]
 														   && levelMatrix [az] [(int)a.y + 1] [(int)a.x] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-													leak [inoutarraylist [az] [(int)a.y + 1] [(int)a.x]].Add (new Vector3(a.x,a.y+1f,az));
-													collDet [inoutarraylist [az] [(int)a.y + 1] [(int)a.x]] = 1;
-													collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+													leak [systemMatrix [az] [(int)a.y + 1] [(int)a.x]].Add (new Vector3(a.x,a.y+1f,az));
+													collDet [systemMatrix [az] [(int)a.y + 1] [(int)a.x]] = 1;
+													collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 													if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 														if(frameMatrix [az] [(int)a.y+1] [(int)a.x] < 100 && frameMatrix [az] [(int)a.y+1] [(int)a.x] > 0){
 															coll1Matrix[(int)a.z][(int)a.y][(int)a.x] = 1;
@@ -822,7 +822,7 @@ public class FlowEngine : MonoBehaviour {
 															coll2Matrix[az][(int)a.y+1][(int)a.x] = 1;
 															coll1Matrix[az][(int)a.y+1][(int)a.x] = 1;
 															GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+1,-a.y+6.8f,-2),Quaternion.Euler(90,270,90));
-															created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [az] [(int)a.y + 1] [(int)a.x]],0 
+															created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [az] [(int)a.y + 1] [(int)a.x]],0 
 															                                                   , frameMatrix ,coll1Matrix ,coll2Matrix , (int)a.z , (int)a.y , (int)a.x
 															                                                   , az , (int)a.y+1, (int)a.x );
 															Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -848,7 +848,7 @@ public class FlowEngine : MonoBehaviour {
 								levelMatrix [downZ] [(int)a.y + 1] [(int)a.x] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [downZ] [(int)a.y + 1] [(int)a.x]) % 100);
 								setFlowInMatrix (downZ, (int)a.y + 1, (int)a.x, 0);
 								tmpflo.Add(new Vector3((int)a.x, (int)a.y+1,downZ));
-								inoutarraylist [downZ] [(int)a.y + 1] [(int)a.x] = a5;
+								systemMatrix [downZ] [(int)a.y + 1] [(int)a.x] = a5;
 							} else if (cs == -1) {
 								ss = true;
 							}
@@ -876,15 +876,15 @@ public class FlowEngine : MonoBehaviour {
 											
 										} else {
 											cs = -2;
-											if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1] 
-											    && !matches [a5].Contains (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1]) && levelMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100 &&
+											if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1] 
+											    && !matches [a5].Contains (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1]) && levelMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100 &&
 											    levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100 != 0) {
-												matches [a5].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1]);
-												matches [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
-											} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1] 
+												matches [a5].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1]);
+												matches [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
+											} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1] 
 													   && levelMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-												collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1]] = 1;
-												collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 	
 												if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 													if(frameMatrix [(int)a.z] [(int)a.y] [(int)a.x-1] < 100 && frameMatrix [(int)a.z] [(int)a.y] [(int)a.x-1] > 0){
@@ -893,7 +893,7 @@ public class FlowEngine : MonoBehaviour {
 														coll2Matrix[(int)a.z][(int)a.y][(int)a.x-1] = 1;
 														coll1Matrix[(int)a.z][(int)a.y][(int)a.x-1] = 1;
 														GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+0.5f,-a.y+7.3f,-2),Quaternion.Euler(90,270,90));
-														created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x - 1]],1 
+														created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x - 1]],1 
 														                                                   , frameMatrix ,coll1Matrix ,coll2Matrix ,(int)a.z , (int)a.y , (int)a.x
 														                                                   , (int)a.z , (int)a.y, (int)a.x - 1 );
 														Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -921,14 +921,14 @@ public class FlowEngine : MonoBehaviour {
 												
 											} else {
 												cs = -2;
-												if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y] [(int)a.x - 1] 
-												    && !matches [a5].Contains (inoutarraylist [az] [(int)a.y] [(int)a.x - 1]) && levelMatrix [az] [(int)a.y] [(int)a.x - 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-													matches [a5].Add (inoutarraylist [az] [(int)a.y] [(int)a.x - 1]);
-													matches [inoutarraylist [az] [(int)a.y] [(int)a.x - 1]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
-												} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y] [(int)a.x - 1] 
+												if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y] [(int)a.x - 1] 
+												    && !matches [a5].Contains (systemMatrix [az] [(int)a.y] [(int)a.x - 1]) && levelMatrix [az] [(int)a.y] [(int)a.x - 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
+													matches [a5].Add (systemMatrix [az] [(int)a.y] [(int)a.x - 1]);
+													matches [systemMatrix [az] [(int)a.y] [(int)a.x - 1]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
+												} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y] [(int)a.x - 1] 
 														   && levelMatrix [az] [(int)a.y] [(int)a.x - 1] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-													collDet [inoutarraylist [az] [(int)a.y] [(int)a.x - 1]] = 1;
-													collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+													collDet [systemMatrix [az] [(int)a.y] [(int)a.x - 1]] = 1;
+													collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 													if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 														if(frameMatrix [az] [(int)a.y] [(int)a.x-1] < 100 && frameMatrix [az] [(int)a.y] [(int)a.x-1] > 0){
 															coll1Matrix[(int)a.z][(int)a.y][(int)a.x] = 1;
@@ -936,7 +936,7 @@ public class FlowEngine : MonoBehaviour {
 															coll2Matrix[az][(int)a.y][(int)a.x-1] = 1;
 															coll1Matrix[az][(int)a.y][(int)a.x-1] = 1;
 															GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+0.5f,-a.y+7.3f,-2),Quaternion.Euler(90,270,90));
-															created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [az] [(int)a.y] [(int)a.x - 1]],1 
+															created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [az] [(int)a.y] [(int)a.x - 1]],1 
 															                                                   , frameMatrix ,coll1Matrix ,coll2Matrix ,(int)a.z , (int)a.y , (int)a.x
 															                                                   , az , (int)a.y, (int)a.x - 1 );
 															Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -965,7 +965,7 @@ public class FlowEngine : MonoBehaviour {
 								levelMatrix [cs3] [(int)a.y] [(int)a.x - 1] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [cs3] [(int)a.y] [(int)a.x - 1]) % 100);
 								setFlowInMatrix (cs3, (int)a.y, (int)a.x - 1, 3);
 								tmpflo.Add(new Vector3((int)a.x-1, (int)a.y,cs3));
-								inoutarraylist [cs3] [(int)a.y] [(int)a.x - 1] = a5;
+								systemMatrix [cs3] [(int)a.y] [(int)a.x - 1] = a5;
 							} else if (cs == -1) {
 								ss = true;
 							}
@@ -991,19 +991,19 @@ public class FlowEngine : MonoBehaviour {
 										if(levelMatrix [(int)a.z] [(int)a.y-1] [(int)a.x] %
 										   100 == 6 &&
 										   levelMatrix [(int)a.z] [(int)a.y-1] [(int)a.x] /100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100){
-											wrongIn [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+											wrongIn [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 										}
 									} else {
 										cs2 = -2;
-										if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x] 
-										    && !matches [a5].Contains (inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x]) && levelMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-											matches [a5].Add (inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x]);
-											matches [inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
-										} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x] 
+										if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] 
+										    && !matches [a5].Contains (systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x]) && levelMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
+											matches [a5].Add (systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x]);
+											matches [systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
+										} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] 
 												   && levelMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-											leak [inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x]].Add (new Vector3(a.x,a.y-1f,a.z));
-											collDet [inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x]] = 1;
-											collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+											leak [systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x]].Add (new Vector3(a.x,a.y-1f,a.z));
+											collDet [systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x]] = 1;
+											collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 												if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 													if(frameMatrix [(int)a.z] [(int)a.y-1] [(int)a.x] < 100 && frameMatrix [(int)a.z] [(int)a.y-1] [(int)a.x] > 0){
 														coll1Matrix[(int)a.z][(int)a.y][(int)a.x] = 1;
@@ -1011,7 +1011,7 @@ public class FlowEngine : MonoBehaviour {
 														coll2Matrix[(int)a.z][(int)a.y-1][(int)a.x] = 1;
 														coll1Matrix[(int)a.z][(int)a.y-1][(int)a.x] = 1;
 														GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+1,-a.y+7.8f,-2),Quaternion.Euler(90,270,90));
-														created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [(int)a.z] [(int)a.y - 1] [(int)a.x]],0 
+														created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [(int)a.z] [(int)a.y - 1] [(int)a.x]],0 
 														                                                   , frameMatrix ,coll1Matrix ,coll2Matrix , (int)a.z , (int)a.y , (int)a.x
 														                                                   , (int)a.z , (int)a.y-1, (int)a.x );
 														Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -1035,14 +1035,14 @@ public class FlowEngine : MonoBehaviour {
 											cs3 = az;
 										} else {
 											cs2 = -2;
-											if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y - 1] [(int)a.x] 
-											    && !matches [a5].Contains (inoutarraylist [az] [(int)a.y - 1] [(int)a.x]) && levelMatrix [az] [(int)a.y - 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-												matches [a5].Add (inoutarraylist [az] [(int)a.y - 1] [(int)a.x]);
-												matches [inoutarraylist [az] [(int)a.y - 1] [(int)a.x]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
-											} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y - 1] [(int)a.x] 
+											if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y - 1] [(int)a.x] 
+											    && !matches [a5].Contains (systemMatrix [az] [(int)a.y - 1] [(int)a.x]) && levelMatrix [az] [(int)a.y - 1] [(int)a.x] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
+												matches [a5].Add (systemMatrix [az] [(int)a.y - 1] [(int)a.x]);
+												matches [systemMatrix [az] [(int)a.y - 1] [(int)a.x]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
+											} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y - 1] [(int)a.x] 
 													   && levelMatrix [az] [(int)a.y - 1] [(int)a.x] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-												collDet [inoutarraylist [az] [(int)a.y - 1] [(int)a.x]] = 1;
-												collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+												collDet [systemMatrix [az] [(int)a.y - 1] [(int)a.x]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 															
 															if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 																if(frameMatrix [az] [(int)a.y-1] [(int)a.x] < 100 && frameMatrix [az] [(int)a.y-1] [(int)a.x] > 0){
@@ -1051,7 +1051,7 @@ public class FlowEngine : MonoBehaviour {
 																	coll2Matrix[az][(int)a.y-1][(int)a.x] = 1;
 																	coll1Matrix[az][(int)a.y-1][(int)a.x] = 1;
 																	GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+1,-a.y+7.8f,-2),Quaternion.Euler(90,270,90));
-																	created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [az] [(int)a.y - 1] [(int)a.x]],0 
+																	created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [az] [(int)a.y - 1] [(int)a.x]],0 
 															                                                   , frameMatrix ,coll1Matrix ,coll2Matrix , (int)a.z , (int)a.y , (int)a.x
 															                                                   , az , (int)a.y-1, (int)a.x );
 																	Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -1078,7 +1078,7 @@ public class FlowEngine : MonoBehaviour {
 								levelMatrix [cs3] [(int)a.y - 1] [(int)a.x] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [cs3] [(int)a.y - 1] [(int)a.x]) % 100);
 								setFlowInMatrix (cs3, (int)a.y - 1, (int)a.x, 2);
 								tmpflo.Add(new Vector3((int)a.x, (int)a.y-1,cs3));
-								inoutarraylist [cs3] [(int)a.y - 1] [(int)a.x] = a5;
+								systemMatrix [cs3] [(int)a.y - 1] [(int)a.x] = a5;
 							} else if (cs2 == -1) {
 								ss = true;
 							}
@@ -1106,15 +1106,15 @@ public class FlowEngine : MonoBehaviour {
 											
 										} else {
 											cs = -2;
-											if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1] 
-											    && !matches [a5].Contains (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1]) && levelMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100 &&
+											if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1] 
+											    && !matches [a5].Contains (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1]) && levelMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100 &&
 											    levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100 != 0) {
-												matches [a5].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1]);
-												matches [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
-											} else if (a5 != inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1] 
+												matches [a5].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1]);
+												matches [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
+											} else if (a5 != systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1] 
 													   && levelMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-												collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1]] = 1;
-												collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1]] = 1;
+												collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 	
 												if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 													if(frameMatrix [(int)a.z] [(int)a.y] [(int)a.x+1] < 100 && frameMatrix [(int)a.z] [(int)a.y] [(int)a.x+1] > 0){
@@ -1123,7 +1123,7 @@ public class FlowEngine : MonoBehaviour {
 														coll2Matrix[(int)a.z][(int)a.y][(int)a.x+1] = 1;
 														coll1Matrix[(int)a.z][(int)a.y][(int)a.x+1] = 1;
 														GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+1.5f,-a.y+7.3f,-2),Quaternion.Euler(90,270,90));
-														created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x + 1]],1 
+														created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x + 1]],1 
 														                                                   , frameMatrix ,coll1Matrix ,coll2Matrix , (int)a.z , (int)a.y , (int)a.x
 														                                                   , (int)a.z , (int)a.y, (int)a.x + 1 );
 														Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -1147,14 +1147,14 @@ public class FlowEngine : MonoBehaviour {
 												cs3 = az;
 											} else {
 												cs = -2;
-												if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y] [(int)a.x + 1] 
-												    && !matches [a5].Contains (inoutarraylist [az] [(int)a.y] [(int)a.x + 1]) && levelMatrix [az] [(int)a.y] [(int)a.x + 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-													matches [a5].Add (inoutarraylist [az] [(int)a.y] [(int)a.x + 1]);
-													matches [inoutarraylist [az] [(int)a.y] [(int)a.x + 1]].Add (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]);
-												} else if (inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x] != inoutarraylist [az] [(int)a.y] [(int)a.x + 1] 
+												if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y] [(int)a.x + 1] 
+												    && !matches [a5].Contains (systemMatrix [az] [(int)a.y] [(int)a.x + 1]) && levelMatrix [az] [(int)a.y] [(int)a.x + 1] / 100 == levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
+													matches [a5].Add (systemMatrix [az] [(int)a.y] [(int)a.x + 1]);
+													matches [systemMatrix [az] [(int)a.y] [(int)a.x + 1]].Add (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]);
+												} else if (systemMatrix [(int)a.z] [(int)a.y] [(int)a.x] != systemMatrix [az] [(int)a.y] [(int)a.x + 1] 
 														   && levelMatrix [az] [(int)a.y] [(int)a.x + 1] / 100 != levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] / 100) {
-													collDet [inoutarraylist [az] [(int)a.y] [(int)a.x + 1]] = 1;
-													collDet [inoutarraylist [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
+													collDet [systemMatrix [az] [(int)a.y] [(int)a.x + 1]] = 1;
+													collDet [systemMatrix [(int)a.z] [(int)a.y] [(int)a.x]] = 1;
 															
 															if(coll1Matrix[(int)a.z][(int)a.y][(int)a.x]==0 || coll2Matrix[(int)a.z][(int)a.y][(int)a.x]==0){
 																if(frameMatrix [az] [(int)a.y] [(int)a.x+1] < 100 && frameMatrix [az] [(int)a.y] [(int)a.x+1] > 0){
@@ -1163,7 +1163,7 @@ public class FlowEngine : MonoBehaviour {
 																	coll2Matrix[az][(int)a.y][(int)a.x+1] = 1;
 																	coll1Matrix[az][(int)a.y][(int)a.x+1] = 1;
 																	GameObject created = (GameObject)Instantiate(colPrefab,new Vector3(-7+a.x+1.5f,-a.y+7.3f,-2),Quaternion.Euler(90,270,90));
-																	created.GetComponent<CollisionScript>().Start_Init(flowers [inoutarraylist [az] [(int)a.y] [(int)a.x + 1]],1 
+																	created.GetComponent<CollisionScript>().Start_Init(flowers [systemMatrix [az] [(int)a.y] [(int)a.x + 1]],1 
 															                                                   , frameMatrix ,coll1Matrix ,coll2Matrix , (int)a.z , (int)a.y , (int)a.x
 															                                                   , az , (int)a.y, (int)a.x + 1 );
 																	Game2Script.css.Add(created.GetComponent<CollisionScript>());
@@ -1191,7 +1191,7 @@ public class FlowEngine : MonoBehaviour {
 								levelMatrix [cs3] [(int)a.y] [(int)a.x + 1] = levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] - (levelMatrix [(int)a.z] [(int)a.y] [(int)a.x] % 100) + ((levelMatrix [cs3] [(int)a.y] [(int)a.x + 1]) % 100);
 								setFlowInMatrix (cs3, (int)a.y, (int)a.x + 1, 1);
 								tmpflo.Add(new Vector3((int)a.x+1, (int)a.y,cs3));
-								inoutarraylist [cs3] [(int)a.y] [(int)a.x + 1] = a5;
+								systemMatrix [cs3] [(int)a.y] [(int)a.x + 1] = a5;
 							} else if (cs == -1) {
 								ss = true;
 							}
@@ -1228,7 +1228,7 @@ public class FlowEngine : MonoBehaviour {
 		foreach (Vector3 tmpfloo in tmpflo) {
 			if(levelMatrix [(int)tmpfloo.z] [(int)tmpfloo.y] [(int)tmpfloo.x] %
 						   100 != 6){
-			flowers [inoutarraylist [(int)tmpfloo.z] [(int)tmpfloo.y] [(int)tmpfloo.x]].Add(tmpfloo);
+			flowers [systemMatrix [(int)tmpfloo.z] [(int)tmpfloo.y] [(int)tmpfloo.x]].Add(tmpfloo);
 			}
 		}
 		
@@ -1255,7 +1255,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 0) || (getFluidOut(az, ay, ax, 0) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay - 1] [ax] == 2) || (getFluidOut(az, ay-1, ax, 2) == 1)) {
-					flowers [inoutarraylist [az] [ay - 1] [ax]].Add (new Vector3(ax, ay-1,az));
+					flowers [systemMatrix [az] [ay - 1] [ax]].Add (new Vector3(ax, ay-1,az));
 				}
 			}
 		}
@@ -1264,7 +1264,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 2) || (getFluidOut(az, ay, ax, 2) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay + 1] [ax] == 0) || (getFluidOut(az, ay+1, ax, 0) == 1)) {
-					flowers [inoutarraylist [az] [ay + 1] [ax]].Add (new Vector3(ax,ay+1,az));
+					flowers [systemMatrix [az] [ay + 1] [ax]].Add (new Vector3(ax,ay+1,az));
 				}
 			}
 		}
@@ -1273,7 +1273,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 1) || (getFluidOut(az, ay, ax, 1) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay] [ax - 1] == 3) || (getFluidOut(az, ay, ax-1, 3) == 1)) {
-					flowers [inoutarraylist [az] [ay] [ax - 1]].Add (new Vector3(ax - 1, ay,az));
+					flowers [systemMatrix [az] [ay] [ax - 1]].Add (new Vector3(ax - 1, ay,az));
 				}
 			}
 		}
@@ -1282,7 +1282,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 3) || (getFluidOut(az, ay, ax, 3) == 1)) {
 				if (
 				    (rotationMatrix [az] [ay] [ax + 1] == 1) || (getFluidOut(az, ay, ax+1, 1) == 1)) {
-					flowers [inoutarraylist [az] [ay] [ax + 1]].Add (new Vector3(ax + 1, ay,az));
+					flowers [systemMatrix [az] [ay] [ax + 1]].Add (new Vector3(ax + 1, ay,az));
 				}
 			}
 		}
@@ -1294,7 +1294,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 0) || (getFluidOut(az, ay, ax, 0) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay - 1] [ax] == 2) || (getFluidOut(az1, ay-1, ax, 2) == 1)) {
-					flowers [inoutarraylist [az1] [ay - 1] [ax]].Add (new Vector3(ax, ay-1,az1));
+					flowers [systemMatrix [az1] [ay - 1] [ax]].Add (new Vector3(ax, ay-1,az1));
 				}
 			}
 		}
@@ -1303,7 +1303,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 2) || (getFluidOut(az, ay, ax, 2) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay + 1] [ax] == 0) || (getFluidOut(az1, ay+1, ax, 0) == 1)) {
-					flowers [inoutarraylist [az1] [ay + 1] [ax]].Add (new Vector3(ax,ay+1,az1));
+					flowers [systemMatrix [az1] [ay + 1] [ax]].Add (new Vector3(ax,ay+1,az1));
 				}
 			}
 		}
@@ -1312,7 +1312,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 1) || (getFluidOut(az, ay, ax, 1) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay] [ax - 1] == 3) || (getFluidOut(az1, ay, ax-1, 3) == 1)) {
-					flowers [inoutarraylist [az1] [ay] [ax - 1]].Add (new Vector3(ax - 1, ay,az1));
+					flowers [systemMatrix [az1] [ay] [ax - 1]].Add (new Vector3(ax - 1, ay,az1));
 				}
 			}
 		}
@@ -1321,7 +1321,7 @@ public class FlowEngine : MonoBehaviour {
 			    (rotationMatrix [az] [ay] [ax] == 3) || (getFluidOut(az, ay, ax, 3) == 1)) {
 				if (
 				    (rotationMatrix [az1] [ay] [ax + 1] == 1)|| (getFluidOut(az1, ay, ax+1, 1) == 1)) {
-					flowers [inoutarraylist [az1] [ay] [ax + 1]].Add (new Vector3(ax + 1, ay,az1));
+					flowers [systemMatrix [az1] [ay] [ax + 1]].Add (new Vector3(ax + 1, ay,az1));
 				}
 			}
 		}
@@ -1443,11 +1443,11 @@ public class FlowEngine : MonoBehaviour {
 			a3 / 3 + 1 < Game2Script.world_width && from == 3 && frameMatrix[a1][a2 / 3][a3 / 3 + 1] > 0 && frameMatrix[a1][a2 / 3][a3 / 3 + 1] < 11 ||
 			a3/3+1 < Game2Script.world_width && from == 3 && frameMatrix[(a1==0?1:0)][a2/3][a3/3+1]>0 && frameMatrix[(a1==0?1:0)][a2/3][a3/3+1]<11
 		    ) {
-			if (inoutarraylist [a1] [a2 / 3] [a3 / 3] == sys) {
-				tempinoutarraylist [a1] [a2 / 3] [a3 / 3] = sys;
+			if (systemMatrix [a1] [a2 / 3] [a3 / 3] == sys) {
+				tempSystemMatrix [a1] [a2 / 3] [a3 / 3] = sys;
 				tempflowInMatrix [a1] [a2 / 3] [a3 / 3] = from;
-			}else if(tempinoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [a2 / 3] [a3 / 3]){
-				tempinoutarraylist [a1] [a2 / 3] [a3 / 3] = sys;
+			}else if(tempSystemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [a1] [a2 / 3] [a3 / 3]){
+				tempSystemMatrix [a1] [a2 / 3] [a3 / 3] = sys;
 				tempflowInMatrix [a1] [a2 / 3] [a3 / 3] = from;
 			}
 		}
@@ -1583,9 +1583,9 @@ public class FlowEngine : MonoBehaviour {
 			if (a3 + 1 < Game2Script.world_width*3) {
 				if (tombFluid [a1] [a2] [a3 + 1] < 100 && tombFluid [a1] [a2] [a3 + 1] > 50) {
 					if (small && tombFluid [a1] [a2] [a3 + 1] % 50 == startPipesType [sys]) {
-						if(inoutarraylist [a1] [a2 / 3] [(a3 + 1) / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [a2 / 3] [(a3 + 1) / 3]){
-							matches [sys].Add (inoutarraylist [a1] [a2 / 3] [(a3 + 1) / 3]);
-							matches [inoutarraylist [a1] [a2 / 3] [(a3 + 1) / 3]].Add (sys);
+						if(systemMatrix [a1] [a2 / 3] [(a3 + 1) / 3] >= 0 && systemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [a1] [a2 / 3] [(a3 + 1) / 3]){
+							matches [sys].Add (systemMatrix [a1] [a2 / 3] [(a3 + 1) / 3]);
+							matches [systemMatrix [a1] [a2 / 3] [(a3 + 1) / 3]].Add (sys);
 						}
 						RunFrom (a1, a2, a3 + 1, sys, tombFluidSmall, tombFluid, 1, small);
 					} else if (small && tombFluid [a1] [a2] [a3 + 1] % 50 != startPipesType [sys]) {
@@ -1616,9 +1616,9 @@ public class FlowEngine : MonoBehaviour {
 			if (a3 - 1 >= 0) {
 				if (tombFluid [a1] [a2] [a3 - 1] < 100 && tombFluid [a1] [a2] [a3 - 1] > 50) {
 					if (small && tombFluid [a1] [a2] [a3 - 1] % 50 == startPipesType [sys]) {
-						if(inoutarraylist [a1] [a2 / 3] [(a3 - 1) / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [a2 / 3] [(a3 - 1) / 3]){
-							matches [sys].Add (inoutarraylist [a1] [a2 / 3] [(a3 - 1) / 3]);
-							matches [inoutarraylist [a1] [a2 / 3] [(a3 - 1) / 3]].Add (sys);
+						if(systemMatrix [a1] [a2 / 3] [(a3 - 1) / 3] >= 0 && systemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [a1] [a2 / 3] [(a3 - 1) / 3]){
+							matches [sys].Add (systemMatrix [a1] [a2 / 3] [(a3 - 1) / 3]);
+							matches [systemMatrix [a1] [a2 / 3] [(a3 - 1) / 3]].Add (sys);
 						}
 						RunFrom (a1, a2, a3 - 1, sys, tombFluidSmall, tombFluid, 3, small);
 					} else if (small && tombFluid [a1] [a2] [a3 - 1] % 50 != startPipesType [sys]) {
@@ -1655,9 +1655,9 @@ public class FlowEngine : MonoBehaviour {
 			if ((levelMatrix [1] [a2 / 3] [a3 / 3] == 0 || a1 != 0) && a2 + 1 < Game2Script.world_height * 3) {
 				if (tombFluid [a1] [a2 + 1] [a3] < 100 && tombFluid [a1] [a2 + 1] [a3] > 50) {
 					if (small && tombFluid [a1] [a2 + 1] [a3] % 50 == startPipesType [sys]) {
-						if(inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3]){
-							matches [sys].Add (inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3]);
-							matches [inoutarraylist [a1] [(a2 + 1) / 3] [a3 / 3]].Add (sys);
+						if(systemMatrix [a1] [(a2 + 1) / 3] [a3 / 3] >= 0 && systemMatrix [a1] [(a2 + 1) / 3] [a3 / 3] >= 0 && systemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [a1] [(a2 + 1) / 3] [a3 / 3]){
+							matches [sys].Add (systemMatrix [a1] [(a2 + 1) / 3] [a3 / 3]);
+							matches [systemMatrix [a1] [(a2 + 1) / 3] [a3 / 3]].Add (sys);
 						}
 						RunFrom (a1, a2 + 1, a3, sys, tombFluidSmall, tombFluid, 0, small);
 					} else if (!small && tombFluid [a1] [a2 + 1] [a3] % 50 == startPipesType [sys]) {
@@ -1672,9 +1672,9 @@ public class FlowEngine : MonoBehaviour {
 					leak [sys].Add (new Vector3(a3 / 3,a2 / 3,a1));
 				} else if (tombFluid [a1] [a2 + 1] [a3] == -3 && tombFluid [(a1 == 0 ? 1 : 0)] [a2 + 1] [a3] < 100 && tombFluid [(a1 == 0 ? 1 : 0)] [a2 + 1] [a3] > 50) {
 					if (small && tombFluid [(a1 == 0 ? 1 : 0)] [a2 + 1] [a3] % 50 == startPipesType [sys]) {
-						if(inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3]){
-							matches [sys].Add (inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3]);
-							matches [inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3]].Add (sys);
+						if(systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3] >= 0 && systemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3]){
+							matches [sys].Add (systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3]);
+							matches [systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 + 1) / 3] [a3 / 3]].Add (sys);
 						}
 						RunFrom ((a1 == 0 ? 1 : 0), a2 + 1, a3, sys, tombFluidSmall, tombFluid, 0, small);
 					} else if (small && tombFluid [(a1 == 0 ? 1 : 0)] [a2 + 1] [a3] % 50 != startPipesType [sys]) {
@@ -1699,9 +1699,9 @@ public class FlowEngine : MonoBehaviour {
 			if ((levelMatrix [1] [a2 / 3] [a3 / 3] == 0 || a1 != 0) && a2 - 1 >= 0) {
 				if (tombFluid [a1] [a2 - 1] [a3] < 100 && tombFluid [a1] [a2 - 1] [a3] > 50) {
 					if (small && tombFluid [a1] [a2 - 1] [a3] % 50 == startPipesType [sys]) {
-						if(inoutarraylist [a1] [(a2 - 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [a1] [(a2 - 1) / 3] [a3 / 3]){
-							matches [sys].Add (inoutarraylist [a1] [(a2 - 1) / 3] [a3 / 3]);
-							matches [inoutarraylist [a1] [(a2 - 1) / 3] [a3 / 3]].Add (sys);
+						if(systemMatrix [a1] [(a2 - 1) / 3] [a3 / 3] >= 0 && systemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [a1] [(a2 - 1) / 3] [a3 / 3]){
+							matches [sys].Add (systemMatrix [a1] [(a2 - 1) / 3] [a3 / 3]);
+							matches [systemMatrix [a1] [(a2 - 1) / 3] [a3 / 3]].Add (sys);
 						}
 						RunFrom (a1, a2 - 1, a3, sys, tombFluidSmall, tombFluid, 2, small);
 					} else if (!small && tombFluid [a1] [a2 - 1] [a3] % 50 == startPipesType [sys]) {
@@ -1719,9 +1719,9 @@ public class FlowEngine : MonoBehaviour {
 					leak [sys].Add (new Vector3(a3 / 3,a2 / 3,a1));
 				} else if (tombFluid [a1] [a2 - 1] [a3] == -1 && tombFluid [(a1 == 0 ? 1 : 0)] [a2 - 1] [a3] < 100 && tombFluid [(a1 == 0 ? 1 : 0)] [a2 - 1] [a3] > 50) {
 					if (small && tombFluid [(a1 == 0 ? 1 : 0)] [a2 - 1] [a3] % 50 == startPipesType [sys]) {
-						if(inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3] >= 0 && inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3] >= 0 && inoutarraylist [a1] [a2 / 3] [a3 / 3] != inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3]){
-							matches [sys].Add (inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3]);
-							matches [inoutarraylist [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3]].Add (sys);
+						if(systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3] >= 0 && systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3] >= 0 && systemMatrix [a1] [a2 / 3] [a3 / 3] != systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3]){
+							matches [sys].Add (systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3]);
+							matches [systemMatrix [(a1 == 0 ? 1 : 0)] [(a2 - 1) / 3] [a3 / 3]].Add (sys);
 						}
 						RunFrom ((a1 == 0 ? 1 : 0), a2 - 1, a3, sys, tombFluidSmall, tombFluid, 2, small);
 					} else if (small && tombFluid [(a1 == 0 ? 1 : 0)] [a2 - 1] [a3] % 50 != startPipesType [sys]) {
