@@ -428,17 +428,17 @@ public class Game2ScriptC2 : Game2Script
             pipeMatrixMaterial[1][a] = new Material[world_width];
         }
 
-        for (int z = 0; z < world_height; z++)
+        for (int y = 0; y < world_height; y++)
         {
             for (int x = 0; x < world_width; x++)
             {
-                if (flowe.getPipeMatrix(0, z, x) != null)
+                if (flowe.getPipeMatrix(0, y, x) != null)
                 {
-                    pipeMatrixMaterial[0][z][x] = flowe.getPipeMatrix(0, z, x).renderer.material;
+                    pipeMatrixMaterial[0][y][x] = flowe.getPipeMatrix(0, y, x).renderer.material;
                 }
-                if (flowe.getPipeMatrix(1, z, x) != null)
+                if (flowe.getPipeMatrix(1, y, x) != null)
                 {
-                    pipeMatrixMaterial[1][z][x] = flowe.getPipeMatrix(1, z, x).renderer.material;
+                    pipeMatrixMaterial[1][y][x] = flowe.getPipeMatrix(1, y, x).renderer.material;
                 }
             }
         }
@@ -638,7 +638,7 @@ public class Game2ScriptC2 : Game2Script
 
                     if (Physics.Raycast(ray, out hit, 100))
                     {
-                        int x = 0, z = 0;
+                        int x = 0, y = 0;
                         string s = string.Empty;
 
                         if (hit.collider.name[0] == 'a')
@@ -676,30 +676,30 @@ public class Game2ScriptC2 : Game2Script
                                 }
                             }
 
-                            z = int.Parse(s);
+                            y = int.Parse(s);
 
-                            if (flowe.levelMatrix[0][z][x] % 100 != 4 && flowe.levelMatrix[0][z][x] % 100 != flowe.levelMatrix[1][z][x] % 100 && flowe.levelMatrix[0][z][x] % 100 != 0 && flowe.levelMatrix[0][z][x] % 100 != 6)
+                            if (flowe.levelMatrix[0][y][x] % 100 != 4 && flowe.levelMatrix[0][y][x] % 100 != flowe.levelMatrix[1][y][x] % 100 && flowe.levelMatrix[0][y][x] % 100 != 0 && flowe.levelMatrix[0][y][x] % 100 != 6)
                             {
-                                flowe.setRotation(0, z, x, flowe.getRotation(0, z, x) + 1, false);
+                                flowe.setRotation(0, y, x, flowe.getRotation(0, y, x) + 1, false);
                                 sumTap++;
-                                if (FlowEngine.rotationMatrix[0][z][x] > 3)
+                                if (FlowEngine.rotationMatrix[0][y][x] > 3)
                                 {
-                                    flowe.setRotation(0, z, x, 0, false);
+                                    flowe.setRotation(0, y, x, 0, false);
                                 }
-                                flowe.setFlowInMatrix(0, z, x, -1);
+                                flowe.setFlowInMatrix(0, y, x, -1);
 
-                                flowe.getPipeMatrix(0, z, x).renderer.material.SetTexture("_ketto", null);
+                                flowe.getPipeMatrix(0, y, x).renderer.material.SetTexture("_ketto", null);
 
-                                if (FlowEngine.rotationMatrix[0][z][x] > 3)
+                                if (FlowEngine.rotationMatrix[0][y][x] > 3)
                                 {
-                                    flowe.setRotation(0, z, x, 0, false);
+                                    flowe.setRotation(0, y, x, 0, false);
                                 }
-                                flowe.getPipeMatrix(0, z, x).transform.rotation = Quaternion.Euler(-(FlowEngine.rotationMatrix[0][z][x]) * 90 - 180, 90.0f, 270.0f);
-                                flowe.getPipeMatrix(0, z, x).renderer.material.SetTexture("_ketto", null);
-                                flowe.setFrameMatrix(0, z, x, -1);
+                                flowe.getPipeMatrix(0, y, x).transform.rotation = Quaternion.Euler(-(FlowEngine.rotationMatrix[0][y][x]) * 90 - 180, 90.0f, 270.0f);
+                                flowe.getPipeMatrix(0, y, x).renderer.material.SetTexture("_ketto", null);
+                                flowe.setFrameMatrix(0, y, x, -1);
                                 updateRotated = true;
 
-                                flowe.nullmask(0, z, x);
+                                flowe.nullmask(0, y, x);
 
                                 PlayerPrefs.SetInt("sumtap", PlayerPrefs.GetInt("sumtap") + 1);
                                 rollSo.audio.Play();
@@ -809,38 +809,38 @@ public class Game2ScriptC2 : Game2Script
         {
             for (int a = 0; a < flowe.getPosCount(); a++)
             {
-                int z = flowe.getPosY(a), x = flowe.getPosX(a);
-                if (flowe.levelMatrix[0][z][x] > 0)
+                int y = flowe.getPosY(a), x = flowe.getPosX(a);
+                if (flowe.levelMatrix[0][y][x] > 0)
                 {
-                    if (z >= ScrollerFrame.y && z <= ScrollerFrame.y + 1 + ScrollerFrame.height && x >= ScrollerFrame.x - 1 && x <= (ScrollerFrame.x - 1) + ScrollerFrame.width)
+                    if (y >= ScrollerFrame.y && y <= ScrollerFrame.y + 1 + ScrollerFrame.height && x >= ScrollerFrame.x - 1 && x <= (ScrollerFrame.x - 1) + ScrollerFrame.width)
                     {
-                        if (!flowe.getPipeMatrix(0, z, x).renderer.enabled)
+                        if (!flowe.getPipeMatrix(0, y, x).renderer.enabled)
                         {
-                            flowe.getPipeMatrix(0, z, x).renderer.enabled = true;
+                            flowe.getPipeMatrix(0, y, x).renderer.enabled = true;
                         }
                     }
                     else
                     {
-                        if (flowe.getPipeMatrix(0, z, x).renderer.enabled)
+                        if (flowe.getPipeMatrix(0, y, x).renderer.enabled)
                         {
-                            flowe.getPipeMatrix(0, z, x).renderer.enabled = false;
+                            flowe.getPipeMatrix(0, y, x).renderer.enabled = false;
                         }
                     }
                 }
-                if (flowe.levelMatrix[1][z][x] > 0 && flowe.getPipeMatrix(1, z, x))
+                if (flowe.levelMatrix[1][y][x] > 0 && flowe.getPipeMatrix(1, y, x))
                 {
-                    if (z >= ScrollerFrame.y - 1 && z <= ScrollerFrame.y - 1 + ScrollerFrame.height && x >= ScrollerFrame.x - 1 && x <= (ScrollerFrame.x - 1) + ScrollerFrame.width)
+                    if (y >= ScrollerFrame.y - 1 && y <= ScrollerFrame.y - 1 + ScrollerFrame.height && x >= ScrollerFrame.x - 1 && x <= (ScrollerFrame.x - 1) + ScrollerFrame.width)
                     {
-                        if (!FlowEngine.pipeMatrix[1][z][x].renderer.enabled)
+                        if (!FlowEngine.pipeMatrix[1][y][x].renderer.enabled)
                         {
-                            FlowEngine.pipeMatrix[1][z][x].renderer.enabled = true;
+                            FlowEngine.pipeMatrix[1][y][x].renderer.enabled = true;
                         }
                     }
                     else
                     {
-                        if (FlowEngine.pipeMatrix[1][z][x].renderer.enabled)
+                        if (FlowEngine.pipeMatrix[1][y][x].renderer.enabled)
                         {
-                            FlowEngine.pipeMatrix[1][z][x].renderer.enabled = false;
+                            FlowEngine.pipeMatrix[1][y][x].renderer.enabled = false;
                         }
                     }
                 }
@@ -1135,14 +1135,14 @@ public class Game2ScriptC2 : Game2Script
         Texture2D tex = null;
         for (int a = 0; a < flowe.getPosCount(); a++)
         {
-            int z = flowe.getPosZ(a), x = flowe.getPosY(a), y = flowe.getPosX(a);
+            int z = flowe.getPosZ(a), y = flowe.getPosY(a), x = flowe.getPosX(a);
 
 
             if (hint)
             {
-                if (flowe.levelMatrix[z][x][y] % 100 == 1 || flowe.levelMatrix[z][x][y] % 100 == 0 || flowe.levelMatrix[z][x][y] % 100 == 6)
+                if (flowe.levelMatrix[z][y][x] % 100 == 1 || flowe.levelMatrix[z][y][x] % 100 == 0 || flowe.levelMatrix[z][y][x] % 100 == 6)
                 {
-                    if (flowe.getHintRotation(z, x, y) == 0 || flowe.getHintRotation(z, x, y) == 2)
+                    if (flowe.getHintRotation(z, y, x) == 0 || flowe.getHintRotation(z, y, x) == 2)
                     {
                         tex = hintek[1];
                     }
@@ -1151,92 +1151,92 @@ public class Game2ScriptC2 : Game2Script
                         tex = hintek[2];
                     }
                 }
-                else if (flowe.levelMatrix[z][x][y] % 100 == 2)
+                else if (flowe.levelMatrix[z][y][x] % 100 == 2)
                 {
-                    if (flowe.getHintRotation(z, x, y) == 3)
+                    if (flowe.getHintRotation(z, y, x) == 3)
                     {
                         tex = hintek[3];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 0)
+                    else if (flowe.getHintRotation(z, y, x) == 0)
                     {
                         tex = hintek[4];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 1)
+                    else if (flowe.getHintRotation(z, y, x) == 1)
                     {
                         tex = hintek[5];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 2)
+                    else if (flowe.getHintRotation(z, y, x) == 2)
                     {
                         tex = hintek[6];
                     }
                 }
-                else if (flowe.levelMatrix[z][x][y] % 100 == 3)
+                else if (flowe.levelMatrix[z][y][x] % 100 == 3)
                 {
-                    if (flowe.getHintRotation(z, x, y) == 2)
+                    if (flowe.getHintRotation(z, y, x) == 2)
                     {
                         tex = hintek[7];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 3)
+                    else if (flowe.getHintRotation(z, y, x) == 3)
                     {
                         tex = hintek[8];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 0)
+                    else if (flowe.getHintRotation(z, y, x) == 0)
                     {
                         tex = hintek[9];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 1)
+                    else if (flowe.getHintRotation(z, y, x) == 1)
                     {
                         tex = hintek[10];
                     }
                 }
-                else if (flowe.levelMatrix[z][x][y] % 100 == 4)
+                else if (flowe.levelMatrix[z][y][x] % 100 == 4)
                 {
                     tex = hintek[11];
                 }
-                else if (flowe.levelMatrix[z][x][y] % 100 == 5)
+                else if (flowe.levelMatrix[z][y][x] % 100 == 5)
                 {
-                    if (flowe.getHintRotation(z, x, y) == 3)
+                    if (flowe.getHintRotation(z, y, x) == 3)
                     {
                         tex = hintek[12];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 0)
+                    else if (flowe.getHintRotation(z, y, x) == 0)
                     {
                         tex = hintek[13];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 1)
+                    else if (flowe.getHintRotation(z, y, x) == 1)
                     {
                         tex = hintek[14];
                     }
-                    else if (flowe.getHintRotation(z, x, y) == 2)
+                    else if (flowe.getHintRotation(z, y, x) == 2)
                     {
                         tex = hintek[15];
                     }
                 }
             }
 
-            if (flowe.getHintRotation(z, x, y) < 0)
+            if (flowe.getHintRotation(z, y, x) < 0)
             {
                 tex = null;
             }
 
-            pipeMatrixMaterial[z][x][y].SetTexture("_negy", tex);
+            pipeMatrixMaterial[z][y][x].SetTexture("_negy", tex);
 
-            if (flowe.levelMatrix[1][x][y] % 100 == 1)
+            if (flowe.levelMatrix[1][y][x] % 100 == 1)
             {
                 if (hint)
                 {
-                    if (flowe.getHintRotation(z, x, y) == 0)
+                    if (flowe.getHintRotation(z, y, x) == 0)
                     {
-                        pipeMatrixMaterial[0][x][y].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
-                        pipeMatrixMaterial[1][x][y].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
+                        pipeMatrixMaterial[0][y][x].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
+                        pipeMatrixMaterial[1][y][x].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
                     }
-                    if (flowe.getHintRotation(z, x, y) == -2)
+                    if (flowe.getHintRotation(z, y, x) == -2)
                     {
-                        pipeMatrixMaterial[0][x][y].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
+                        pipeMatrixMaterial[0][y][x].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
                     }
-                    if (flowe.getHintRotation(z, x, y) == -3)
+                    if (flowe.getHintRotation(z, y, x) == -3)
                     {
-                        pipeMatrixMaterial[1][x][y].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
+                        pipeMatrixMaterial[1][y][x].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
                     }
                 }
             }

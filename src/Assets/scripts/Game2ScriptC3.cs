@@ -613,29 +613,29 @@ public class Game2ScriptC3 : Game2Script {
     bool alma = false;
     if (ScrollChecked) {
       for (int i = 0; i < flowe.getPosCount(); i++) {
-        int x = flowe.getPosY(i);
-        int y = flowe.getPosX(i);
-        if (flowe.levelMatrix[0][x][y] > 0) {
-          if (x >= ScrollerFrame.y && x <= ScrollerFrame.y + 1 + ScrollerFrame.height && 
-              y >= ScrollerFrame.x - 1 && y <= ScrollerFrame.x - 1 + ScrollerFrame.width) {
-            if (!flowe.getPipeMatrix(0, x, y).renderer.enabled) {
-              flowe.getPipeMatrix(0, x, y).renderer.enabled = true;
+        int y = flowe.getPosY(i);
+        int x = flowe.getPosX(i);
+        if (flowe.levelMatrix[0][y][x] > 0) {
+          if (y >= ScrollerFrame.y && y <= ScrollerFrame.y + 1 + ScrollerFrame.height && 
+              x >= ScrollerFrame.x - 1 && x <= ScrollerFrame.x - 1 + ScrollerFrame.width) {
+            if (!flowe.getPipeMatrix(0, y, x).renderer.enabled) {
+              flowe.getPipeMatrix(0, y, x).renderer.enabled = true;
             }
           } else {
-            if (flowe.getPipeMatrix(0, x, y).renderer.enabled) {
-              flowe.getPipeMatrix(0, x, y).renderer.enabled = false;
+            if (flowe.getPipeMatrix(0, y, x).renderer.enabled) {
+              flowe.getPipeMatrix(0, y, x).renderer.enabled = false;
             }
           }
         }
-        if (flowe.levelMatrix[1][x][y] > 0 && flowe.getPipeMatrix(1, x, y)) {
-          if (x >= ScrollerFrame.y - 1 && x <= ScrollerFrame.y - 1 + ScrollerFrame.height && 
-              y >= ScrollerFrame.x - 1 && y <= ScrollerFrame.x - 1 + ScrollerFrame.width) {
-            if (!FlowEngine.pipeMatrix[1][x][y].renderer.enabled) {
-              FlowEngine.pipeMatrix[1][x][y].renderer.enabled = true;
+        if (flowe.levelMatrix[1][y][x] > 0 && flowe.getPipeMatrix(1, y, x)) {
+          if (y >= ScrollerFrame.y - 1 && y <= ScrollerFrame.y - 1 + ScrollerFrame.height && 
+              x >= ScrollerFrame.x - 1 && x <= ScrollerFrame.x - 1 + ScrollerFrame.width) {
+            if (!FlowEngine.pipeMatrix[1][y][x].renderer.enabled) {
+              FlowEngine.pipeMatrix[1][y][x].renderer.enabled = true;
             }
           } else {
-            if (FlowEngine.pipeMatrix[1][x][y].renderer.enabled) {
-              FlowEngine.pipeMatrix[1][x][y].renderer.enabled = false;
+            if (FlowEngine.pipeMatrix[1][y][x].renderer.enabled) {
+              FlowEngine.pipeMatrix[1][y][x].renderer.enabled = false;
             }
           }
         }
@@ -644,37 +644,37 @@ public class Game2ScriptC3 : Game2Script {
     if (!trulyWin) {
       for (int i = 0; i < flowe.getPosCount(); i++) {
         int z = flowe.getPosZ(i);
-        int x = flowe.getPosY(i);
-        int y = flowe.getPosX(i);
-        if (flowe.levelMatrix[z][x][y] % 100 == 6) {
-          if (flowe.getFrameMatrix(z, x, y) > 99 || flowe.getFrameMatrix(z, x, y) < 0) {
+        int y = flowe.getPosY(i);
+        int x = flowe.getPosX(i);
+        if (flowe.levelMatrix[z][y][x] % 100 == 6) {
+          if (flowe.getFrameMatrix(z, y, x) > 99 || flowe.getFrameMatrix(z, y, x) < 0) {
             win = false;
             tut_level2_5 = false;
           }
         }
-        if (flowe.getFrameMatrix(z, x, y) > 0) {
+        if (flowe.getFrameMatrix(z, y, x) > 0) {
           int num = 0;
           int end = 0;
           bool sw = false;
-          int pipeChar = (flowe.levelMatrix[z][x][y] - (flowe.levelMatrix[z][x][y] % 100))/100;
+          int pipeChar = (flowe.levelMatrix[z][y][x] - (flowe.levelMatrix[z][y][x] % 100))/100;
           int newFluids = -2;
-          if (flowe.levelMatrix[z][x][y] % 100 != 0) {
+          if (flowe.levelMatrix[z][y][x] % 100 != 0) {
             Vector3 startPoint;
             for (int i2 = 0; i2 < flowe.startCount; i2++) {
               startPoint = new Vector3(flowe.startPipes[i2].x,
                                      flowe.startPipes[i2].y,
                                      flowe.startPipes[i2].z);
-              if (MyAbs(flowe.getFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1)) > 150) {
-                if (newFluids != -1 && flowe.getSmallFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1) < 100) {
+              if (MyAbs(flowe.getFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1)) > 150) {
+                if (newFluids != -1 && flowe.getSmallFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1) < 100) {
                   for (int i3 = 0; i3 < flowe.startCount; i3++) {
-                    if (flowe.getFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1) < -150) {
+                    if (flowe.getFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1) < -150) {
                       newFluids = MyAbs(flowe.getFluidsMatrix(num, (int)startPoint.z,
                                                               (int)startPoint.y * 3 + 1, (int)startPoint.x * 3 + 1)) - 150;
                       break;
                     }
                   }
                 } else {
-                  if (flowe.getSmallFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1) - 150 == pipeChar) {
+                  if (flowe.getSmallFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1) - 150 == pipeChar) {
                     newFluids = -1;
                   }
                 }
@@ -683,28 +683,28 @@ public class Game2ScriptC3 : Game2Script {
             }
           }
           if (newFluids >= 0) {
-            flowe.levelMatrix[z][x][y] = newFluids * 100 + flowe.levelMatrix[z][x][y] % 100;
+            flowe.levelMatrix[z][y][x] = newFluids * 100 + flowe.levelMatrix[z][y][x] % 100;
           }
 
           num = 0;
           sw = false;
           for (int i2 = 0; i2 < flowe.startCount; i2++) {
             if (!sw &&
-                flowe.getFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1) < 100 &&
-                flowe.getFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1) > 50 &&
-                flowe.getFrameMatrix(z, x, y) > 0) {
+                flowe.getFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1) < 100 &&
+                flowe.getFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1) > 50 &&
+                flowe.getFrameMatrix(z, y, x) > 0) {
               sw = false;
-            } else if (MyAbs(flowe.getSmallFluidsMatrix(num, z, x * 3 + 1, y * 3 + 1)) >= 100 ||
-                (flowe.getFlowInMatrix(z, x, y) > -1 && flowe.getFrameMatrix(z, x, y) >= 100)) {
+            } else if (MyAbs(flowe.getSmallFluidsMatrix(num, z, y * 3 + 1, x * 3 + 1)) >= 100 ||
+                (flowe.getFlowInMatrix(z, y, x) > -1 && flowe.getFrameMatrix(z, y, x) >= 100)) {
               sw = true;
             }
             if (!flowe.closedSystem[i2]) {
               win = false;
             }
             if (end == 0 && flowe.closedSystem[i2]) {
-              if (flowe.getSmallFluidsMatrix(i2, z, x * 3 + 1, y * 3 + 1) > 150) {
-                if (flowe.getOutline(z, x, y) < 1) {
-                  flowe.setOutline(z, x, y, 2);
+              if (flowe.getSmallFluidsMatrix(i2, z, y * 3 + 1, x * 3 + 1) > 150) {
+                if (flowe.getOutline(z, y, x) < 1) {
+                  flowe.setOutline(z, y, x, 2);
                   alma = true;
                 }
                 end = 1;
@@ -713,68 +713,68 @@ public class Game2ScriptC3 : Game2Script {
             num++;
           }
           if (!sw) {
-            if (flowe.getFrameMatrix(z, x, y) > -1) {
-              flowe.setFrameMatrix(z, x, y, -1);
-              if (pipeMatrixMaterial[z][x][y].GetTexture("_ketto") != null) {
-                pipeMatrixMaterial[z][x][y].SetTexture("_ketto", null);
+            if (flowe.getFrameMatrix(z, y, x) > -1) {
+              flowe.setFrameMatrix(z, y, x, -1);
+              if (pipeMatrixMaterial[z][y][x].GetTexture("_ketto") != null) {
+                pipeMatrixMaterial[z][y][x].SetTexture("_ketto", null);
               }
             }
           }
-          if (flowe.getFrameMatrix(z, x, y) == -1 && flowe.getOutline(z, x, y) != 0) {
-            flowe.getPipeMatrix(z, x, y).renderer.material.SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][x][y] % 100,
-                flowe.getRotation(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), true), 1, false));
-            flowe.setOutline(z, x, y, 0);              
+          if (flowe.getFrameMatrix(z, y, x) == -1 && flowe.getOutline(z, y, x) != 0) {
+            flowe.getPipeMatrix(z, y, x).renderer.material.SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100,
+                flowe.getRotation(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true), 1, false));
+            flowe.setOutline(z, y, x, 0);              
           }
-          if (x >= ScrollerFrame.y - 1 && x <= ScrollerFrame.y - 1 + ScrollerFrame.height && 
-              y >= ScrollerFrame.x - 1 && y <= ScrollerFrame.x - 1 + ScrollerFrame.width) {
-            if (flowe.getFrameMatrix(z, x, y) >= 0) {
-              pipeMatrixMaterial[z][x][y].SetTexture("_ketto", texClass.getTexture((flowe.levelMatrix[z][x][y] - (flowe.levelMatrix[z][x][y] % 100))/100,
-                  flowe.levelMatrix[z][x][y] % 100, (flowe.getFlowInMatrix(z, x, y) < 0 ? flowe.getRotation(z, x, y) : flowe.getFlowInMatrix(z, x, y)),
-                  flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), false), (flowe.getFrameMatrix(z, x, y) - 1)));
-              if (end == 0 && flowe.getOutline(z, x, y) > 0) {
-                pipeMatrixMaterial[z][x][y].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][x][y] % 100,
-                    flowe.getRotation(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), true), 1, false));
-                flowe.setOutline(z, x, y, 0);
-              } else if (end == 1 && flowe.getOutline(z, x, y) == 2) {
-                pipeMatrixMaterial[z][x][y].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][x][y] % 100,
-                    flowe.getRotation(z, x, y), flowe.getInOut(z, x, y, flowe.getRotation(z, x, y), true), 1, true));
-                flowe.setOutline(z, x, y, 1);
+          if (y >= ScrollerFrame.y - 1 && y <= ScrollerFrame.y - 1 + ScrollerFrame.height && 
+              x >= ScrollerFrame.x - 1 && x <= ScrollerFrame.x - 1 + ScrollerFrame.width) {
+            if (flowe.getFrameMatrix(z, y, x) >= 0) {
+              pipeMatrixMaterial[z][y][x].SetTexture("_ketto", texClass.getTexture((flowe.levelMatrix[z][y][x] - (flowe.levelMatrix[z][y][x] % 100))/100,
+                  flowe.levelMatrix[z][y][x] % 100, (flowe.getFlowInMatrix(z, y, x) < 0 ? flowe.getRotation(z, y, x) : flowe.getFlowInMatrix(z, y, x)),
+                  flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), false), (flowe.getFrameMatrix(z, y, x) - 1)));
+              if (end == 0 && flowe.getOutline(z, y, x) > 0) {
+                pipeMatrixMaterial[z][y][x].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100,
+                    flowe.getRotation(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true), 1, false));
+                flowe.setOutline(z, y, x, 0);
+              } else if (end == 1 && flowe.getOutline(z, y, x) == 2) {
+                pipeMatrixMaterial[z][y][x].SetTexture("_harom", texClass.getPipeTexture(flowe.levelMatrix[z][y][x] % 100,
+                    flowe.getRotation(z, y, x), flowe.getInOut(z, y, x, flowe.getRotation(z, y, x), true), 1, true));
+                flowe.setOutline(z, y, x, 1);
               }
             }
           }
         }
-        if (flowe.getOutline(z, x, y) < 1 && flowe.getFrameMatrix(z, x, y) > -1) {
+        if (flowe.getOutline(z, y, x) < 1 && flowe.getFrameMatrix(z, y, x) > -1) {
           win = false;
         }
 
-        if (flowe.getFrameMatrix(z, x, y) > 0) {
-          if (flowe.getFrameMatrix(z, x, y) == 10) {
-            flowe.setFrameMatrix(z, x, y, 1);
-          } else if (flowe.getFrameMatrix(z, x, y) == 110) {
-            flowe.setFrameMatrix(z, x, y, 1);
-          } else if (flowe.getFrameMatrix(z, x, y) < 9) {
+        if (flowe.getFrameMatrix(z, y, x) > 0) {
+          if (flowe.getFrameMatrix(z, y, x) == 10) {
+            flowe.setFrameMatrix(z, y, x, 1);
+          } else if (flowe.getFrameMatrix(z, y, x) == 110) {
+            flowe.setFrameMatrix(z, y, x, 1);
+          } else if (flowe.getFrameMatrix(z, y, x) < 9) {
             if (idleslow <= 0) {
-              flowe.setFrameMatrix(z, x, y, flowe.getFrameMatrix(z, x, y) + 1);
+              flowe.setFrameMatrix(z, y, x, flowe.getFrameMatrix(z, y, x) + 1);
             }
           } else {
-            flowe.setFrameMatrix(z, x, y, flowe.getFrameMatrix(z, x, y) + 1);
+            flowe.setFrameMatrix(z, y, x, flowe.getFrameMatrix(z, y, x) + 1);
             win = false;
-            if (flowe.levelMatrix[z][x][y] % 100 == 1 || flowe.levelMatrix[z][x][y] % 100 == 6
-                || flowe.levelMatrix[z][x][y] % 100 == 0) {
-              gravityCalc = rotHelp[flowe.levelMatrix[z][x][y] % 100, flowe.getFlowInMatrix(z, x, y)];
-              if (flowe.levelMatrix[1][x][y] % 100 == 1 && gravityCalc == 1) {
-                flowe.getPipeMatrix(z, x, y).transform.rotation = Quaternion.Euler(90, 180, 0);
+            if (flowe.levelMatrix[z][y][x] % 100 == 1 || flowe.levelMatrix[z][y][x] % 100 == 6
+                || flowe.levelMatrix[z][y][x] % 100 == 0) {
+              gravityCalc = rotHelp[flowe.levelMatrix[z][y][x] % 100, flowe.getFlowInMatrix(z, y, x)];
+              if (flowe.levelMatrix[1][y][x] % 100 == 1 && gravityCalc == 1) {
+                flowe.getPipeMatrix(z, y, x).transform.rotation = Quaternion.Euler(90, 180, 0);
                 gravityCalc = -1;
               }
-              if (gravityCalc != -1 && flowe.getRotation(z, x, y) != gravityCalc) {
-                flowe.setRotation(z, x, y, gravityCalc, false);
-                flowe.getPipeMatrix(z, x, y).transform.rotation = Quaternion.Euler(FlowEngine.rotationMatrix[z][x][y] * -90 - 180, 90, 270);
+              if (gravityCalc != -1 && flowe.getRotation(z, y, x) != gravityCalc) {
+                flowe.setRotation(z, y, x, gravityCalc, false);
+                flowe.getPipeMatrix(z, y, x).transform.rotation = Quaternion.Euler(FlowEngine.rotationMatrix[z][y][x] * -90 - 180, 90, 270);
               }
-            } else if (flowe.levelMatrix[z][x][y] % 100 == 4) {
-              gravityCalc = rotHelp[flowe.levelMatrix[z][x][y] % 100, flowe.getFlowInMatrix(z, x, y)];
-              if (gravityCalc != -1 && flowe.getRotation(z, x, y) != gravityCalc) {
-                flowe.setRotation(z, x, y, gravityCalc, false);
-                flowe.getPipeMatrix(z, x, y).transform.rotation = Quaternion.Euler(FlowEngine.rotationMatrix[z][x][y] * -90 - 180, 90, 270);
+            } else if (flowe.levelMatrix[z][y][x] % 100 == 4) {
+              gravityCalc = rotHelp[flowe.levelMatrix[z][y][x] % 100, flowe.getFlowInMatrix(z, y, x)];
+              if (gravityCalc != -1 && flowe.getRotation(z, y, x) != gravityCalc) {
+                flowe.setRotation(z, y, x, gravityCalc, false);
+                flowe.getPipeMatrix(z, y, x).transform.rotation = Quaternion.Euler(FlowEngine.rotationMatrix[z][y][x] * -90 - 180, 90, 270);
               }
             }
           }
@@ -865,68 +865,68 @@ public class Game2ScriptC3 : Game2Script {
     Texture2D alma = null;
     for (int i = 0; i < flowe.getPosCount(); i++) {
       int z = flowe.getPosZ(i);
-      int x = flowe.getPosY(i);
-      int y = flowe.getPosX(i);
+      int y = flowe.getPosY(i);
+      int x = flowe.getPosX(i);
 
       if (hint) {
-        if (flowe.levelMatrix[z][x][y] % 100 == 1 || flowe.levelMatrix[z][x][y] % 100 == 0 ||
-            flowe.levelMatrix[z][x][y] % 100 == 6) {
-          if (flowe.getHintRotation(z, x, y) == 0 || flowe.getHintRotation(z, x, y) == 2) {
+        if (flowe.levelMatrix[z][y][x] % 100 == 1 || flowe.levelMatrix[z][y][x] % 100 == 0 ||
+            flowe.levelMatrix[z][y][x] % 100 == 6) {
+          if (flowe.getHintRotation(z, y, x) == 0 || flowe.getHintRotation(z, y, x) == 2) {
             alma = hintek[1];
           } else {
             alma = hintek[2];
           }
-        } else if (flowe.levelMatrix[z][x][y] % 100 == 2) {
-          if (flowe.getHintRotation(z, x, y) == 3) {
+        } else if (flowe.levelMatrix[z][y][x] % 100 == 2) {
+          if (flowe.getHintRotation(z, y, x) == 3) {
             alma = hintek[3];
-          } else if (flowe.getHintRotation(z, x, y) == 0) {
+          } else if (flowe.getHintRotation(z, y, x) == 0) {
             alma = hintek[4];
-          } else if (flowe.getHintRotation(z, x, y) == 1) {
+          } else if (flowe.getHintRotation(z, y, x) == 1) {
             alma = hintek[5];
-          } else if (flowe.getHintRotation(z, x, y) == 2) {
+          } else if (flowe.getHintRotation(z, y, x) == 2) {
             alma = hintek[6];
           }
-        } else if (flowe.levelMatrix[z][x][y] % 100 == 3) {
-          if (flowe.getHintRotation(z, x, y) == 2) {
+        } else if (flowe.levelMatrix[z][y][x] % 100 == 3) {
+          if (flowe.getHintRotation(z, y, x) == 2) {
             alma = hintek[7];
-          } else if (flowe.getHintRotation(z, x, y) == 3) {
+          } else if (flowe.getHintRotation(z, y, x) == 3) {
             alma = hintek[8];
-          } else if (flowe.getHintRotation(z, x, y) == 0) {
+          } else if (flowe.getHintRotation(z, y, x) == 0) {
             alma = hintek[9];
-          } else if (flowe.getHintRotation(z, x, y) == 1) {
+          } else if (flowe.getHintRotation(z, y, x) == 1) {
             alma = hintek[10];
           }
-        } else if (flowe.levelMatrix[z][x][y] % 100 == 4) {
+        } else if (flowe.levelMatrix[z][y][x] % 100 == 4) {
           alma = hintek[11];
-        } else if (flowe.levelMatrix[z][x][y] % 100 == 5) {
-          if (flowe.getHintRotation(z, x, y) == 3) {
+        } else if (flowe.levelMatrix[z][y][x] % 100 == 5) {
+          if (flowe.getHintRotation(z, y, x) == 3) {
             alma = hintek[12];
-          } else if (flowe.getHintRotation(z, x, y) == 0) {
+          } else if (flowe.getHintRotation(z, y, x) == 0) {
             alma = hintek[13];
-          } else if (flowe.getHintRotation(z, x, y) == 1) {
+          } else if (flowe.getHintRotation(z, y, x) == 1) {
             alma = hintek[14];
-          } else if (flowe.getHintRotation(z, x, y) == 2) {
+          } else if (flowe.getHintRotation(z, y, x) == 2) {
             alma = hintek[15];
           }
         }
       } 
-      if (flowe.getHintRotation(z, x, y) < 0) {
+      if (flowe.getHintRotation(z, y, x) < 0) {
         alma = null;
       }
-      pipeMatrixMaterial[z][x][y].SetTexture("_negy", alma);
+      pipeMatrixMaterial[z][y][x].SetTexture("_negy", alma);
 
-      if (flowe.levelMatrix[1][x][y] % 100 == 1) {
-        Debug.Log(flowe.getHintRotation(z, x, y) + " rototootot," + z);
+      if (flowe.levelMatrix[1][y][x] % 100 == 1) {
+        Debug.Log(flowe.getHintRotation(z, y, x) + " rototootot," + z);
         if (hint) {
-          if (flowe.getHintRotation(z, x, y) == 0) {
-            pipeMatrixMaterial[0][x][y].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
-            pipeMatrixMaterial[1][x][y].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
+          if (flowe.getHintRotation(z, y, x) == 0) {
+            pipeMatrixMaterial[0][y][x].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
+            pipeMatrixMaterial[1][y][x].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
           }
-          if (flowe.getHintRotation(z, x, y) == -2) {
-            pipeMatrixMaterial[0][x][y].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
+          if (flowe.getHintRotation(z, y, x) == -2) {
+            pipeMatrixMaterial[0][y][x].SetTexture("_negy", Resources.Load("Hint/water/water2") as Texture2D);
           }
-          if (flowe.getHintRotation(z, x, y) == -3) {
-            pipeMatrixMaterial[1][x][y].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
+          if (flowe.getHintRotation(z, y, x) == -3) {
+            pipeMatrixMaterial[1][y][x].SetTexture("_negy", Resources.Load("Hint/water/water1") as Texture2D);
           }
         }
       }
