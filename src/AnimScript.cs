@@ -118,7 +118,7 @@ public class AnimScript : MonoBehaviour {
 				if (name == "smoke" && play) {
 					slow2--;
 					if (slow2 <= 0) {
-						transform.position = new Vector3(transform.position.x+ Mathf.Sin(deg)*4/90 ,transform.position.y+0.05f, transform.position.z); 
+						transform.position = new Vector3(transform.position.x+ Mathf.Sin(deg*Mathf.Deg2Rad)*4/90 ,transform.position.y+0.05f, transform.position.z); 
 						if (transform.position.y > 11f) 
 							transform.position = new Vector3(posV.x,posV.y,transform.position.z);
 						deg = deg + 1;

@@ -1,5 +1,6 @@
 // Levels of the tests' own (Play.OwnLevel) whose pipes reach the grid's edges, in the adventure (FlowEngine) and the
-// challenges (FlowEngineC1, C2, C3): a source in column 0, and a flow out of the grid's top or bottom row.
+// challenges (FlowEngineC1, C2, C3): a source in column 0, a flow out of the grid's top or bottom row, a grid narrower
+// than it is high; and the game scenes on a screen whose height is not a multiple of 480.
 using UnityEngine;
 using Xunit;
 
@@ -66,5 +67,54 @@ public class LevelEdgeTests : System.IDisposable
 			Assert.True(game.win && Game2Script.points > 0);
 			Assert.True(e.getFrameMatrix(0, row, 3) > 0);
 		});
+	}
+
+	// The base engine masks a pipe open to the right in the last column within the grid's width, not its height.
+	[Fact]
+	public void OnAGridNarrowerThanItIsHighAPipeOpenToTheRightInTheLastColumnLeavesTheLevelWinnable()
+	{
+		Game2Script.world_width = 6;
+		try
+		{
+			Play.OwnLevel("Levels/", 1, "t30\n6 3\n. . . . . .\n106,0,0 . . . 106,0,0 .\n102,0,0 100,1,1 100,1,1 101,0,1 102,2,1 101,3,3\n", 40, () =>
+			{
+				Start("Piperoll2p", 1);
+				Game2Script game = GameObject.Find("Main Camera").GetComponent<Game2Script>();
+				Play.TurnToHints();
+				for (int f = 0; f < 200 && !game.win; f++) Host.Step();
+				Assert.True(game.win);
+			});
+		}
+		finally { Game2Script.world_width = 40; }
+	}
+
+	// On a screen 800 high a drag moves the camera 32 * 800 / 480 pixels a unit, and the win's pump and banner stand
+	// at their places on that screen (the challenges' levels are won at the hints before the screen changes).
+	[Theory]
+	[InlineData("Piperoll2p", 4, false)]
+	[InlineData("Piperoll2pC1", 4, true)]
+	[InlineData("Piperoll2aC2", 29, true)]
+	[InlineData("Piperoll2meC3", 55, true)]
+	public void OnAScreen800HighDragAndWinScaleToThatScreen(string scene, int level, bool pump)
+	{
+		Screen.height = 800;
+		try
+		{
+			Start(scene, level);
+			Camera cam = GameObject.Find("Main Camera").camera;
+			float y = cam.transform.position.y;
+			Host.Drag(320, 500, 320, 400, 1);
+			Assert.Equal(y - 100 / (32 * 800 / 480f), cam.transform.position.y, 3);
+			if (!pump) return;
+			Screen.height = 960;
+			Start(scene, level);
+			Play.TurnToHints();
+			Screen.height = 800;
+			cam = GameObject.Find("Main Camera").camera;
+			for (int f = 0; f < 800 && GameObject.Find("banner(Clone)") == null; f++) Host.Step();
+			Assert.Equal(cam.ScreenToWorldPoint(new Vector3(130, 40, 0)).y, GameObject.Find("pump1(Clone)").transform.position.y, 3);
+			Assert.Equal(cam.ScreenToWorldPoint(new Vector3(320, 64 * 800 / 480f, 0)).y, GameObject.Find("banner(Clone)").transform.position.y, 3);
+		}
+		finally { Screen.height = 960; }
 	}
 }

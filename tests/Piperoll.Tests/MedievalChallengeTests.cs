@@ -67,6 +67,19 @@ public class MedievalChallengeTests : System.IDisposable
 			Assert.InRange(game.challenge3[i], 0, e.getPosCount() - 1);
 			if (e.levelMatrix[0][e.getPosY(i)][e.getPosX(i)] % 100 == 6) Assert.Equal(0, game.challenge3[i]);
 		}
+		// An end and its two sources: each source's target is a source, never the end (its own 50 tries each)
+		Play.OwnLevel("Challenge3/", 41, "t30\n3 3\n. . .\n. . .\n806,1,1 800,1,1 800,1,1\n", 40, () =>
+		{
+			for (int run = 0; run < 20; run++)
+			{
+				Host.Load("Piperoll2meC3");
+				Host.Step();
+				game = GameObject.Find("Main Camera").GetComponent<Game2ScriptC3>();
+				Assert.Equal(0, game.challenge3[0]);
+				Assert.NotEqual(0, game.challenge3[1]);
+				Assert.Equal(2, game.challenge3[2]);
+			}
+		});
 	}
 
 	[Fact]

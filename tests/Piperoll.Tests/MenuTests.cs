@@ -86,6 +86,24 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void OnAScreen800HighAchievementsScrollAtThatScreensScale()
+	{
+		Play.Fresh("mainmenu");
+		Host.Click(300, 680);
+		Screen.height = 800;
+		try
+		{
+			Host.Press(320, 500);
+			Host.Step();
+			Host.Press(320, 400);	// 100 pixels up: 60 of the menu's 960-high units
+			Host.Step();
+			Host.Release();
+		}
+		finally { Screen.height = 960; }
+		Assert.Equal(-60, (int)typeof(mainmenuscript).GetField("eltoly", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Menu()));
+	}
+
+	[Fact]
 	public void PlayAsksForTheLevelMenu()
 	{
 		Play.Fresh("mainmenu");

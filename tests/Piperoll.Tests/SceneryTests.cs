@@ -140,7 +140,7 @@ public class SceneryTests : System.IDisposable
 		Assert.True(neonBlinked);	// the neon goes out within 16..160 frames
 		Assert.Equal(new[] { true, false, false, true }, new[] { sign[18], sign[19], sign[39], sign[40] });	// the sign blinks every 21 frames
 		Assert.Equal(note.x + 170 * 0.005f, GameObject.Find("light6").transform.position.x, 3);	// the note drifts
-		Assert.NotNull(GameObject.Find("puff(Clone)"));	// and puffs
+		Assert.Equal(new Color(1, 1, 1, 1), GameObject.Find("puff(Clone)").renderer.material.color);	// and puffs, tinted plain white
 
 		Level("Rock_Age", 1);
 		Vector3 pivot = new Vector3(-7, -4, 2), gear = GameObject.Find("light5").transform.position;
@@ -151,6 +151,17 @@ public class SceneryTests : System.IDisposable
 
 		Level("Antic_Age", 1);
 		Assert.Equal(new[] { "fly_f0", "fly_f1", "fly_f2", "fly_f3", "fly_f4", "fly_f0" }, Shown("light4", 42));
+	}
+
+	[Fact]
+	public void TheSmokeRisesSwayingAlongASineOfDegrees()
+	{
+		Level("Rock_Age", 1);
+		Vector3 start = GameObject.Find("smoke").transform.position;
+		Play.Frames(270);	// a step every third frame: a quarter wave, about 4 / 90 * 57 units to the right
+		Vector3 now = GameObject.Find("smoke").transform.position;
+		Assert.InRange(now.x - start.x, 2.4f, 2.6f);
+		Assert.Equal(start.y + 90 * 0.05f, now.y, 2);
 	}
 
 	[Fact]

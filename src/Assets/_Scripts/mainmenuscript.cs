@@ -436,8 +436,8 @@ public class mainmenuscript : MonoBehaviour
 				scrolling = true;
 				
 		
-				eltoly -= (int)(Input.mousePosition.y - lastposi.y)/(Screen.height/480);
-				posi = new Vector2(0,(Input.mousePosition.y - lastposi.y)/(Screen.height/480));
+				eltoly -= (int)((Input.mousePosition.y - lastposi.y)/(Screen.height/480f));
+				posi = new Vector2(0,(Input.mousePosition.y - lastposi.y)/(Screen.height/480f));
 
 				// Ha az első vagy az utolsó sor, nem ugrál tovább, hanem megmarad pozicióban.
 				if(eltoly >= 20)

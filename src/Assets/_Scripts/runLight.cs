@@ -132,7 +132,7 @@ public class runLight : MonoBehaviour {
 					Destroy(puffClone.gameObject);
 					puffClone = (GameObject)Instantiate(puffPref, new Vector3(transform.position.x - 2, transform.position.y, transform.position.z), Quaternion.Euler(90f,180,0) );
 					puffClone.transform.localScale = new Vector3(50, 0f,50);
-					puffClone.renderer.material.SetColor("_Color", new Color(255,255,255,255)); 
+					puffClone.renderer.material.SetColor("_Color", new Color(1,1,1,1)); 
 					puff = true;
 				}
 				else

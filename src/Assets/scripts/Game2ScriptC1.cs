@@ -406,7 +406,7 @@ public class Game2ScriptC1 : Game2Script {
 			if (Input.GetMouseButton(0)) {
 				if (!scrolling){posi = Input.mousePosition; savedposi = mcamera.transform.position; lastposi = Input.mousePosition;}
 				scrolling = true;
-				mcamera.transform.position = new Vector3(mcamera.transform.position.x - ((Input.mousePosition.x - posi.x) / (32 * (Screen.height / 480))), mcamera.transform.position.y - ((Input.mousePosition.y - posi.y) / (32 * (Screen.height / 480))), mcamera.transform.position.z);
+				mcamera.transform.position = new Vector3(mcamera.transform.position.x - ((Input.mousePosition.x - posi.x) / (32 * (Screen.height / 480f))), mcamera.transform.position.y - ((Input.mousePosition.y - posi.y) / (32 * (Screen.height / 480f))), mcamera.transform.position.z);
 				int borderX = 0;
 				int borderY = 0;
 
@@ -762,10 +762,10 @@ public class Game2ScriptC1 : Game2Script {
 		}
 		if(win && !trulyWin) {
 			trulyWin = true;
-			Vector3 pos = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320), 24 * (Screen.height / 480), this.camera.nearClipPlane));
+			Vector3 pos = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320f), 24 * (Screen.height / 480f), this.camera.nearClipPlane));
 			GameObject pump = (GameObject)Instantiate(pump1prefab, new Vector3(pos.x, pos.y, -6), Quaternion.Euler(0, 180, 0));
 			pump.transform.localScale = new Vector3(1, 1, 1);
-			pos = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320), 64 * (Screen.height / 480), this.camera.nearClipPlane));
+			pos = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320f), 64 * (Screen.height / 480f), this.camera.nearClipPlane));
 			GameObject banner = (GameObject)Instantiate(bannerprefab, new Vector3(pos.x, pos.y, -5), Quaternion.Euler(90, 180, 0));
 			banner.transform.localScale = new Vector3(1280, 1, 320);
 			

@@ -592,7 +592,7 @@ public class Game2ScriptC2 : Game2Script
                     lastposi = Input.mousePosition;
                 }
                 scrolling = true;
-                mcamera.transform.position = new Vector3(mcamera.transform.position.x - (Input.mousePosition.x - posi.x) / (32 * (Screen.height / 480)), mcamera.transform.position.y - (Input.mousePosition.y - posi.y) / (32 * (Screen.height / 480)), mcamera.transform.position.z);
+                mcamera.transform.position = new Vector3(mcamera.transform.position.x - (Input.mousePosition.x - posi.x) / (32 * (Screen.height / 480f)), mcamera.transform.position.y - (Input.mousePosition.y - posi.y) / (32 * (Screen.height / 480f)), mcamera.transform.position.z);
 
                 int left = 0, top = 0;
                 if (mcamera.transform.position.x <= -3.5f)
@@ -783,11 +783,11 @@ public class Game2ScriptC2 : Game2Script
             if (waiter >= 60)
             {
                 waitforit = false;
-                Vector3 p = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320), 24 * (Screen.height / 480), camera.nearClipPlane));
+                Vector3 p = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320f), 24 * (Screen.height / 480f), camera.nearClipPlane));
                 GameObject pump = (GameObject)Instantiate(pump1prefab, new Vector3(p.x, p.y, -6f), Quaternion.Euler(0.0f, 180.0f, 0.0f));
                 pump.transform.localScale = new Vector3(1f, 1f, 1f);
 
-                p = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320), 64 * (Screen.height / 480), camera.nearClipPlane));
+                p = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320f), 64 * (Screen.height / 480f), camera.nearClipPlane));
                 GameObject banner = (GameObject)Instantiate(bannerprefab, new Vector3(p.x, p.y, -5f), Quaternion.Euler(90.0f, 180.0f, 0.0f));
                 banner.transform.localScale = new Vector3(1280f, 1f, 320f);
             }
@@ -1098,11 +1098,11 @@ public class Game2ScriptC2 : Game2Script
 
                 if (points > 0)
                 {
-                    Vector3 p = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320), 24 * (Screen.height / 480), camera.nearClipPlane));
+                    Vector3 p = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width / 320f), 24 * (Screen.height / 480f), camera.nearClipPlane));
                     GameObject pump = (GameObject)Instantiate(pump1prefab, new Vector3(p.x, p.y, -6f), Quaternion.Euler(0.0f, 180.0f, 0.0f));
                     pump.transform.localScale = new Vector3(1f, 1f, 1f);
 
-                    p = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320), 64 * (Screen.height / 480), camera.nearClipPlane));
+                    p = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width / 320f), 64 * (Screen.height / 480f), camera.nearClipPlane));
                     GameObject banner = (GameObject)Instantiate(bannerprefab, new Vector3(p.x, p.y, -5f), Quaternion.Euler(90.0f, 180.0f, 0.0f));
                     banner.transform.localScale = new Vector3(1280f, 1f, 320f);
                 }

@@ -149,10 +149,11 @@ public class Game2ScriptC3 : Game2Script {
           flowe.levelMatrix[0][y2][x2] % 100 != 6 &&
           flowe.levelMatrix[0][y2][x2] % 100 != 1) {
         random = Random.Range(0, flowe.getPosCount());
+        tries = 0;
         while ((challenge3[random] != 0 ||
-            flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 11 ||
-            flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 6 ||
-            flowe.levelMatrix[0][flowe.getPosY(i)][flowe.getPosX(i)] % 100 == 1) && tries < 50) {
+            flowe.levelMatrix[0][flowe.getPosY(random)][flowe.getPosX(random)] % 100 == 11 ||
+            flowe.levelMatrix[0][flowe.getPosY(random)][flowe.getPosX(random)] % 100 == 6 ||
+            flowe.levelMatrix[0][flowe.getPosY(random)][flowe.getPosX(random)] % 100 == 1) && tries < 50) {
           random = Random.Range(0, flowe.getPosCount());
           tries++;
         }
@@ -440,8 +441,8 @@ public class Game2ScriptC3 : Game2Script {
           lastposi = Input.mousePosition;
         }
         scrolling = true;
-        mcamera.transform.position = new Vector3(mcamera.transform.position.x - (Input.mousePosition.x - posi.x)/(32*(Screen.height/480)),
-                                                 mcamera.transform.position.y - (Input.mousePosition.y - posi.y)/(32*(Screen.height/480)), mcamera.transform.position.z);
+        mcamera.transform.position = new Vector3(mcamera.transform.position.x - (Input.mousePosition.x - posi.x)/(32*(Screen.height/480f)),
+                                                 mcamera.transform.position.y - (Input.mousePosition.y - posi.y)/(32*(Screen.height/480f)), mcamera.transform.position.z);
         int xD = 0;
         int yD = 0;
         if (mcamera.transform.position.x <= -3.5f) {
@@ -798,13 +799,13 @@ public class Game2ScriptC3 : Game2Script {
     }
     if (win && !trulyWin) {
       trulyWin = true;
-      Vector3 narray = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width/320),
-                           24 * (Screen.height/480), camera.nearClipPlane));
+      Vector3 narray = mcamera.camera.ScreenToWorldPoint(new Vector3(65 * (Screen.width/320f),
+                           24 * (Screen.height/480f), camera.nearClipPlane));
       GameObject pt = (GameObject)Instantiate(pump1prefab, new Vector3(narray.x, narray.y, -6),
                                               Quaternion.Euler(0, 180, 0));
       pt.transform.localScale = new Vector3(1, 1, 1);
-      narray = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width/320),
-                                                             64 * (Screen.height/480), camera.nearClipPlane));
+      narray = mcamera.camera.ScreenToWorldPoint(new Vector3(160 * (Screen.width/320f),
+                                                             64 * (Screen.height/480f), camera.nearClipPlane));
       GameObject banner = (GameObject)Instantiate(bannerprefab, new Vector3(narray.x, narray.y, -5),
                                                   Quaternion.Euler(90, 180, 0));
       banner.transform.localScale = new Vector3(1280, 1, 320);

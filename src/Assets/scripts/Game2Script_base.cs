@@ -118,7 +118,7 @@ public class Game2Script : MonoBehaviour {
 				touchPos = lastPos = Input.mousePosition;
 				touchCam = cam;
 			}
-			float unit = 32 * (Screen.height / 480);
+			float unit = 32 * (Screen.height / 480f);
 			float x = touchCam.x - (Input.mousePosition.x - touchPos.x) / unit, y = touchCam.y - (Input.mousePosition.y - touchPos.y) / unit;
 			float maxX = scroll_world_width - 9.5f, minY = 5 - scroll_world_height;
 			int bx = x <= -3.5f ? 1 : x >= maxX ? 2 : 0, by = y >= 2 ? 1 : y <= minY ? 2 : 0;

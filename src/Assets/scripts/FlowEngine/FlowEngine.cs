@@ -479,7 +479,7 @@ public class FlowEngine : MonoBehaviour {
 				systems [w][a1][(3 * a2 + 1)] [(3 * a3 + 2)] = c9;
 				smallSystems [w][a1][(3 * a2 + 1)] [(3 * a3 + 2)] = c9;
 			}
-			if(3*a3+3 < 3*Game2Script.world_height && fluidMatrix[a1][3*a2+1][3*a3+3]<=0 && levelMatrix[a1][a2][a3+1]<1000){
+			if(3*a3+3 < 3*Game2Script.world_width && fluidMatrix[a1][3*a2+1][3*a3+3]<=0 && levelMatrix[a1][a2][a3+1]<1000){
 				fluidMatrix[a1][3*a2+1][3*a3+3] = -4;
 				for (int w = 0; w < startCount; w++) {
 					systems[w][a1][3*a2+1][3*a3+3] = -4;

@@ -517,7 +517,7 @@ public class FlowEngineC1 : FlowEngine {
                     }
                 }
 
-                if (levelMatrix[a1][a2 / 3][a3 / 3] % 100 == 0 && (int)startPipes[sys].y != a2 / 3&& (int)startPipes[sys].x != a3 / 3) {
+                if (levelMatrix[a1][a2 / 3][a3 / 3] % 100 == 0 && ((int)startPipes[sys].y != a2 / 3|| (int)startPipes[sys].x != a3 / 3)) {
                     skipSyss.Add((new Vector3(a3 / 3, a2 / 3, sys)));
                 }
 

@@ -543,7 +543,7 @@ public class FlowEngineC2 : FlowEngine
                     }
                     if ((levelMatrix[a1][a2 / 3][a3 / 3] - levelMatrix[a1][a2 / 3][a3 / 3] % 100) / 100 != tombFluid[a1][a2][a3] - 50) closed = false;
                 }
-                if (levelMatrix[a1][a2 / 3][a3 / 3] % 100 == 0 && (int)startPipes[sys].y != a2 / 3 && (int)startPipes[sys].x != a3 / 3)
+                if (levelMatrix[a1][a2 / 3][a3 / 3] % 100 == 0 && ((int)startPipes[sys].y != a2 / 3 || (int)startPipes[sys].x != a3 / 3))
                 {
                     skipSyss.Add(new Vector3(a3 / 3, a2 / 3, sys));
 
