@@ -89,13 +89,13 @@ public class LevelEdgeTests : System.IDisposable
 	}
 
 	// On a screen 800 high a drag moves the camera 32 * 800 / 480 pixels a unit, and the win's pump and banner stand
-	// at their places on that screen (the challenges' levels are won at the hints before the screen changes).
+	// at their places on that screen (a small level of each challenge is turned to its hints before the screen changes).
 	[Theory]
-	[InlineData("Piperoll2p", 4, false)]
-	[InlineData("Piperoll2pC1", 4, true)]
-	[InlineData("Piperoll2aC2", 29, true)]
-	[InlineData("Piperoll2meC3", 55, true)]
-	public void OnAScreen800HighDragAndWinScaleToThatScreen(string scene, int level, bool pump)
+	[InlineData("Piperoll2p", 4, 0)]
+	[InlineData("Piperoll2pC1", 4, 1)]
+	[InlineData("Piperoll2aC2", 29, 21)]
+	[InlineData("Piperoll2meC3", 55, 41)]
+	public void OnAScreen800HighDragAndWinScaleToThatScreen(string scene, int level, int won)
 	{
 		Screen.height = 800;
 		try
@@ -105,9 +105,9 @@ public class LevelEdgeTests : System.IDisposable
 			float y = cam.transform.position.y;
 			Host.Drag(320, 500, 320, 400, 1);
 			Assert.Equal(y - 100 / (32 * 800 / 480f), cam.transform.position.y, 3);
-			if (!pump) return;
+			if (won == 0) return;
 			Screen.height = 960;
-			Start(scene, level);
+			Start(scene, won);
 			Play.TurnToHints();
 			Screen.height = 800;
 			cam = GameObject.Find("Main Camera").camera;
